@@ -1,0 +1,13 @@
+/*
+ * Removes its own game object two seconds after it starts.
+ */
+using UnityEngine;
+
+public class PreloadAndDestroy : MonoBehaviour
+{
+
+    void Start()
+    {
+        Destroy(gameObject, 2);
+    }
+}
