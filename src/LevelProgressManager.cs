@@ -247,12 +247,12 @@ public class LevelProgressManager : MonoBehaviour
 
 	public bool IsOpenWorld(string name)
 	{
-		return true;
+		return OPEN_ALL_LEVELS || GetWorldInfo(name).isOpen;
 	}
 
 	public bool IsOpenLevel (string worldName, string levelName)
 	{
-		return true;
+		return OPEN_ALL_LEVELS || GetLevelInfo(worldName, levelName).isOpen;
 	}
 
 	#region GetInfo
