@@ -114,7 +114,7 @@ public class Commands
                     Click(w[1], w.Length > 2 ? string.Join(" ", w.Skip(2)) : null);
                     break;
                 case "toggle":
-                    ToggleObject(w[1]);
+                    ToggleObject(string.Join(" ", w.Skip(1)));
                     break;
                 case "press":
                 case "drag":
@@ -203,7 +203,8 @@ public class Commands
             return;
         }
         object[] args = argc == 0 ? new object[0] : new[] { Convert(arg, method.GetParameters()[0].ParameterType) };
-        output.WriteLine("click " + target + (arg != null ? " " + arg : ""));
+        output.WriteLine("click " + target + (arg != null ? " " + arg : "") +
+            (Find("Button " + target) ? "" : "  (note: no button for it is on screen)"));
         method.Invoke(component, args);
     }
 
@@ -264,18 +265,23 @@ public class Commands
         output.WriteLine("toggle " + name + " -> " + (toggle.isOn ? "on" : "off"));
     }
 
+    /// <summary>press|drag|release Name [x y]: a pointer event at x y (default: the object's centre).</summary>
     void PointerCommand(string[] w)
     {
-        GameObject go = Find(w[1]);
+        float x = 0, y = 0;
+        bool at = w.Length > 3 && float.TryParse(w[w.Length - 2], NumberStyles.Float, CultureInfo.InvariantCulture, out x) &
+            float.TryParse(w[w.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out y);
+        string name = string.Join(" ", w.Skip(1).Take(w.Length - (at ? 3 : 1)));
+        GameObject go = Find(name);
         if (go == null)
         {
-            output.WriteLine("no active object " + w[1]);
+            output.WriteLine("no active object " + name);
             return;
         }
-        Vector2 pos = w.Length > 3 ? new Vector2(F(w[2]), F(w[3])) : Center(go);
+        Vector2 pos = at ? new Vector2(x, y) : Center(go);
         string kind = w[0] == "press" ? "down" : w[0] == "drag" ? "drag" : "up";
         Engine.Pointer(go, kind, pos);
-        output.WriteLine(w[0] + " " + w[1] + " at " + pos.x + " " + pos.y);
+        output.WriteLine(w[0] + " " + name + " at " + pos.x + " " + pos.y);
     }
 
     void TouchCommand(int finger, string phase, float x, float y)
@@ -315,21 +321,32 @@ public class Commands
         Camera cam = Camera.main;
         if (cam)
         {
-            Vector3 o = cam.WorldToScreenPoint(new Vector3(0, 0.5f, 0));
-            Vector3 dz = cam.WorldToScreenPoint(new Vector3(0, 0.5f, 1)) - o;
-            Vector3 dx = cam.WorldToScreenPoint(new Vector3(1, 0.5f, 0)) - o;
-            sb.AppendFormat(CultureInfo.InvariantCulture,
-                "camera {0} at {1}, screen {2}x{3}: world (x, 0.5, z) -> screen ({4:0} {5:+0.#;-0.#}*z {6:+0.#;-0.#}*x, {7:0} {8:+0.#;-0.#}*x {9:+0.#;-0.#}*z) near the view's centre\n",
-                cam.name, V(cam.transform.position), Screen.width, Screen.height, o.x, dz.x, dx.x, o.y, dx.y, dz.y);
+            // The linear map at the point of the plane y = 0.5 seen at the screen's centre (exact
+            // for the levels' camera, which looks straight down).
+            Ray ray = cam.ScreenPointToRay(new Vector3(Screen.width / 2f, Screen.height / 2f, 0));
+            Vector3 p = ray.origin + ray.direction * ((0.5f - ray.origin.y) / ray.direction.y);
+            Vector3 c = cam.WorldToScreenPoint(p);
+            Vector3 dz = cam.WorldToScreenPoint(p + new Vector3(0, 0, 1)) - c;
+            Vector3 dx = cam.WorldToScreenPoint(p + new Vector3(1, 0, 0)) - c;
+            Vector3 o = c - dz * p.z - dx * p.x;
+            sb.AppendFormat(CultureInfo.InvariantCulture, "camera {0} at {1}, screen {2}x{3}: a point (x, 0.5, z) near the view's centre shows at screen ({4}, {5})\n",
+                cam.name, V(cam.transform.position), Screen.width, Screen.height, Linear(o.x, dz.x, "z", dx.x, "x"), Linear(o.y, dx.y, "x", dz.y, "z"));
         }
         if (SoundManager.instance)
         {
-            sb.Append("audio: music " + Audio(SoundManager.instance.bgMusicSource) + "; sounds " + Audio(SoundManager.instance.soundSource) + "\n");
+            AudioSource sounds = SoundManager.instance.soundSource;
+            sb.Append("audio: music " + Audio(SoundManager.instance.bgMusicSource) + "; sounds " + (sounds && sounds.mute ? "muted" : "on") + "\n");
         }
         sb.AppendFormat("ads: banner {0}, interstitials shown {1}, video {2} (shown {3})\n",
             Heyzap.HZBannerAd.IsShowing ? "shown " + Heyzap.HZBannerAd.Position : "hidden",
             Heyzap.HZInterstitialAd.ShowCount, Heyzap.HZIncentivizedAd.IsAvailable() ? "available" : "none",
             Heyzap.HZIncentivizedAd.ShowCount);
+        float h = Input.GetAxis("Horizontal"), v = Input.GetAxis("Vertical");
+        if (h != 0 || v != 0 || touches.Count > 0)
+        {
+            sb.AppendFormat(CultureInfo.InvariantCulture, "input: keys Horizontal {0} Vertical {1}; touches {2}\n", h, v,
+                string.Join(", ", touches.Values.Select(t => t.fingerId + " " + t.phase + " " + S(t.position))));
+        }
         if (OthersManager.instance && OthersManager.instance.info != null)
         {
             OthersInfo i = OthersManager.instance.info;
@@ -370,6 +387,20 @@ public class Commands
             sb.Append("  " + group.Key + (group.Count() > 1 ? "  x" + group.Count() : "") + "\n");
         }
         return sb.ToString();
+    }
+
+    /// <summary>"a + b*u - c*v" with terms under 0.05 left out.</summary>
+    static string Linear(float a, float b, string u, float c, string v)
+    {
+        string text = a.ToString("0", CultureInfo.InvariantCulture);
+        foreach (var term in new[] { (b, u), (c, v) })
+        {
+            if (Math.Abs(term.Item1) >= 0.05f)
+            {
+                text += (term.Item1 < 0 ? " - " : " + ") + Math.Abs(term.Item1).ToString("0.#", CultureInfo.InvariantCulture) + "*" + term.Item2;
+            }
+        }
+        return text;
     }
 
     static string Audio(AudioSource source)
@@ -429,7 +460,8 @@ public class Commands
         {
             return go.name.Replace("(Clone)", "") + at;
         }
-        if (go.GetComponent<StickmanRagdoll>() || go.GetComponent<ParticleSystem>() || go.GetComponent<ParticleDestoy>())
+        if (go.GetComponent<StickmanRagdoll>() || go.GetComponent<ParticleSystem>() || go.GetComponent<ParticleDestoy>() ||
+            go.GetComponent<PreloadAndDestroy>())
         {
             return "effect " + go.name.Replace("(Clone)", "");
         }

@@ -17,7 +17,8 @@
 //                 so: 1: T1 | 2: T, T2 | 3: T2, T3 | 4: T3, homing | 5: homing, T1, T | 6: T1, T, T2 | ...
 //                 enemy health 1 (levels 1-10) or 2 (11-20); hero health 3 (x2 after the video)
 //   prop          (n-1) % 6:  0 plain (a middle wall; none on level 1, the tutorial)
-//                             1 barrels by the enemies (Barrel + its Explosion)
+//                             1 two barrels by the enemies, close enough for one blast to set
+//                               off the other (Barrel + its Explosion)
 //                             2 gate: the hero starts penned behind a Gate; its ButtonForGates lies
 //                               in the pen (drive onto it or shoot it)
 //                             3 a row of seven NewBreakingBlocks (3 stages) across the field,
@@ -54,6 +55,14 @@ public static class Levels
         gm.prefabStickmanRagdoll = Prefabs.Ragdoll.GetComponent<StickmanRagdoll>();
         gm.explode = Prefabs.Explode;
 
+        // The scene warms its effects up with copies that remove themselves (PreloadAndDestroy).
+        GameObject preload = Obj("PreloadEffects", null, new Vector3(0, -5, 0));
+        preload.AddComponent<PreloadAndDestroy>();
+        foreach (string effect in new[] { "PopadanieObichnoe", "PopadanieVzrivchastoe", "TankDestroy" })
+        {
+            Particles(effect, preload.transform);
+        }
+
         GameObject rig = Obj("CameraRig", null, wide ? heroPos : new Vector3(0, TankY, 0));
         Scenes.MakeCamera(new Vector3(0, CameraHeight - TankY, 0), new Vector3(90, -90, 0), rig.transform);
 
@@ -68,7 +77,6 @@ public static class Levels
         HeroTank hero = Prefabs.Tank<HeroTank>(heroBody, Shot(Prefabs.BulletHero), 3, 0.5f, 5);
         Transform tower = Child(heroBody.transform, "Tower");
         hero.isHero = true;
-        hero.shotAnimationParticle = Child(tower, "Spawner/ShotParticle").GetComponent<ParticleSystem>();
         hero.typeBullet = (HeroTank.TypeBullets)new[] { 0, 1, 2, 4, 3 }[(n - 1) % 5];
         hero.bulletPrefabTriple = Shot(Prefabs.BulletHero);
         hero.bulletPrefabCurve = Shot(Prefabs.BulletCurve);
@@ -103,8 +111,8 @@ public static class Levels
                 break;
             case 1:
                 Wall(-3, 3, -0.5f, 0.5f, 2);
-                Barrel(new Vector3(-2, 0.75f, halfZ - 6));
-                Barrel(new Vector3(2.5f, 0.75f, halfZ - 6));
+                Barrel(new Vector3(-1.5f, 0.75f, halfZ - 6));
+                Barrel(new Vector3(1.5f, 0.75f, halfZ - 6));
                 break;
             case 2:
                 Gate(-halfZ + 7, new Vector3(6, 0.5f, -halfZ + 2));
@@ -216,16 +224,20 @@ public static class Levels
 
     /// <summary>
     /// The PvP battle: GameManagerPVP with two spawn points, the FollowCamera the spawn point hands the
-    /// local tank to, and a walled field with two obstacles.
+    /// local tank to, and a walled field with two obstacles. The field is centred on x = 22.8:
+    /// FollowCamera's inverted view (the second player's) puts the camera at x = 22.8 - target.x
+    /// looking towards +x, so its view centre is 45.6 - target.x, which frames the field only when
+    /// the field lies around x = 22.8. Its bounds are wide enough never to clamp.
     /// </summary>
     public static void PvP()
     {
-        GameObject cam = Scenes.MakeCamera(new Vector3(22.8f, 50.8f, 0), new Vector3(66, -90, 0)).gameObject;
+        const float cx = 22.8f;
+        GameObject cam = Scenes.MakeCamera(new Vector3(cx + 22.8f, 50.8f, 0), new Vector3(66, -90, 0)).gameObject;
         FollowCamera follow = cam.AddComponent<FollowCamera>();
         follow.bLeft = -15;
         follow.bRight = 15;
-        follow.bTop = 8;
-        follow.bBottom = -8;
+        follow.bTop = 100;
+        follow.bBottom = -100;
 
         GameManagerPVP gm = Obj("GameManagerPVP").AddComponent<GameManagerPVP>();
         gm.playerPrefab = Prefabs.PlayerTank;
@@ -238,17 +250,17 @@ public static class Levels
         gm.explode = Prefabs.Explode;
         gm.spawnPoints = new[]
         {
-            Obj("SpawnPoint0", null, new Vector3(0, 0, -12)).AddComponent<SpawnPointPVP>(),
-            Obj("SpawnPoint1", null, new Vector3(0, 0, 12)).AddComponent<SpawnPointPVP>()
+            Obj("SpawnPoint0", null, new Vector3(cx, 0, -12)).AddComponent<SpawnPointPVP>(),
+            Obj("SpawnPoint1", null, new Vector3(cx, 0, 12)).AddComponent<SpawnPointPVP>()
         };
 
-        GameObject ground = Box("Ground", null, new Vector3(0, -0.5f, 0), new Vector3(2 * HalfX + 2, 1, 32), "Ground");
+        GameObject ground = Box("Ground", null, new Vector3(cx, -0.5f, 0), new Vector3(2 * HalfX + 2, 1, 32), "Ground");
         ground.layer = Layer("Ground");
-        Wall(-HalfX - 0.5f, HalfX + 0.5f, -16, -15, 2);
-        Wall(-HalfX - 0.5f, HalfX + 0.5f, 15, 16, 2);
-        Wall(-HalfX - 1, -HalfX, -15, 15, 2);
-        Wall(HalfX, HalfX + 1, -15, 15, 2);
-        Wall(-4, -1, -5.5f, -4.5f, 2);
-        Wall(1, 4, 4.5f, 5.5f, 2);
+        Wall(cx - HalfX - 0.5f, cx + HalfX + 0.5f, -16, -15, 2);
+        Wall(cx - HalfX - 0.5f, cx + HalfX + 0.5f, 15, 16, 2);
+        Wall(cx - HalfX - 1, cx - HalfX, -15, 15, 2);
+        Wall(cx + HalfX, cx + HalfX + 1, -15, 15, 2);
+        Wall(cx - 4, cx - 1, -5.5f, -4.5f, 2);
+        Wall(cx + 1, cx + 4, 4.5f, 5.5f, 2);
     }
 }

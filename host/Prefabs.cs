@@ -38,11 +38,11 @@ public static class Prefabs
         Shoot = Clip("Shoot");
         Hit = Clip("Hit");
 
-        EffectHit = Effect("PopadanieObichnoe");
-        EffectExplosiveHit = Effect("PopadanieVzrivchastoe");
-        EffectDead = Effect("TankDestroy");
-        ExplosionMine = Effect("ExplosionMine");
-        BlockDebris = Effect("BlockDebris");
+        EffectHit = Effect<ParticleDestoy>("PopadanieObichnoe");
+        EffectExplosiveHit = Effect<PreloadAndDestroy>("PopadanieVzrivchastoe");
+        EffectDead = Effect<PreloadAndDestroy>("TankDestroy");
+        ExplosionMine = Effect<ParticleDestoy>("ExplosionMine");
+        BlockDebris = Effect<ParticleDestoy>("BlockDebris");
         ExplosionCurve = Explosion("ExplosionCurveBullet", 1, 2f);
         ExplosionBarrel = Explosion("ExplosionBarrel", 2, 3f);
         Mine = Engine.MakePrefab(MakeMine);
@@ -69,6 +69,7 @@ public static class Prefabs
             GameObject go = ShotBody("BulletPVP");
             Body(go);
             BulletPVP b = go.AddComponent<BulletPVP>();
+            b.rotateView = Blank("View", go.transform).transform;
             b.speed = 10;
             b.EnemyHitLayer = AllBut();
             Trails(b.transform, out b.trailHero, out b.trailEnemy);
@@ -93,13 +94,14 @@ public static class Prefabs
         }
     }
 
-    static GameObject Effect(string name)
+    /// <summary>A particle effect that removes itself (ParticleDestoy after 3 s, PreloadAndDestroy after 2 s).</summary>
+    static GameObject Effect<T>(string name) where T : MonoBehaviour
     {
         return Engine.MakePrefab(() =>
         {
             GameObject go = Obj(name, null, new Vector3(0, 0.5f, 0));
             go.AddComponent<ParticleSystem>();
-            go.AddComponent<ParticleDestoy>();
+            go.AddComponent<T>();
             return go;
         });
     }
@@ -204,6 +206,7 @@ public static class Prefabs
         T tank = go.AddComponent<T>();
         tank.tankTowerObject = Child(go.transform, "Tower").gameObject;
         tank.spawnerBulletTransform = Child(go.transform, "Tower/Spawner");
+        tank.shotAnimationParticle = Child(go.transform, "Tower/Spawner/ShotParticle").GetComponent<ParticleSystem>();
         tank.bulletPrefab = bullet;
         tank.countHealth = health;
         tank.reloadDuration = reload;

@@ -155,7 +155,7 @@ public class HeroTankPVP : BaseTankPVP {
 
                 //выстрел мышкой
                 if (Input.GetMouseButtonDown(0)) {
-                    CalculateAngleTower(Input.mousePosition, false, true);
+                    CalculateAngleTower(Input.mousePosition, true, true);
                 }
             }
 

@@ -1,7 +1,4 @@
-// Stand-in for the Photon PUN client: the link to the game server stand-in (stubs/PhotonServer) over TCP
-// loopback, one JSON object per line. A background thread connects, sends the hello, reads the server's
-// lines into a queue that the main thread empties, and pings the server every 0.5 s; every line read
-// moves networkingPeer.LastSendAckTime.
+// Stand-in for the Photon PUN client: the TCP link to the game server stand-in, one JSON object a line.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -12,12 +9,10 @@ using System.Threading;
 
 internal class PhotonConnection
 {
-    public readonly ConcurrentQueue<JsonObject> incoming = new ConcurrentQueue<JsonObject>();
+    public readonly ConcurrentQueue<JsonObject> incoming = new();
     public readonly string address;
 
-    private readonly string version;
-    private readonly object sendLock = new object();
-    private TcpClient tcp = new TcpClient();
+    private readonly TcpClient tcp = new TcpClient();
     private Stream stream;
     private Timer pingTimer;
     private volatile bool closed;
@@ -25,43 +20,35 @@ internal class PhotonConnection
     public PhotonConnection(string address, string version)
     {
         this.address = address;
-        this.version = version;
-        Thread thread = new Thread(Run);
-        thread.IsBackground = true;
-        thread.Start();
+        new Thread(() => Run(version)) { IsBackground = true }.Start();
     }
 
-    private void Run()
+    private void Run(string version)
     {
         try
         {
             int colon = address.LastIndexOf(':');
             tcp.NoDelay = true;
             tcp.Connect(address.Substring(0, colon), int.Parse(address.Substring(colon + 1)));
-            lock (sendLock)
+            lock (tcp)
             {
                 stream = tcp.GetStream();
             }
+            Send(new JsonObject { ["op"] = "hello", ["version"] = version });
+            pingTimer = new Timer(_ => Send(new JsonObject { ["op"] = "ping" }), null, 500, 500);
         }
         catch (Exception e)
         {
-            if (!closed)
-            {
-                incoming.Enqueue(new JsonObject { ["op"] = "connectFailed", ["error"] = e.Message });
-            }
+            Report(new JsonObject { ["op"] = "connectFailed", ["error"] = e.Message });
             return;
         }
-        Send(new JsonObject { ["op"] = "hello", ["version"] = version });
-        pingTimer = new Timer(_ => Send(new JsonObject { ["op"] = "ping" }), null, 500, 500);
         try
         {
-            StreamReader reader = new StreamReader(stream, new UTF8Encoding(false));
-            string line;
-            while ((line = reader.ReadLine()) != null)
+            StreamReader reader = new StreamReader(stream);
+            for (string line; (line = reader.ReadLine()) != null;)
             {
                 PhotonNetwork.networkingPeer.lastAck = Environment.TickCount;
-                JsonObject msg = JsonNode.Parse(line) as JsonObject;
-                if (msg != null)
+                if (JsonNode.Parse(line) is JsonObject msg)
                 {
                     incoming.Enqueue(msg);
                 }
@@ -71,24 +58,28 @@ internal class PhotonConnection
         {
         }
         pingTimer.Dispose();
+        Report(new JsonObject { ["op"] = "dropped" });
+    }
+
+    private void Report(JsonObject msg)
+    {
         if (!closed)
         {
-            incoming.Enqueue(new JsonObject { ["op"] = "dropped" });
+            incoming.Enqueue(msg);
         }
     }
 
     public void Send(JsonObject msg)
     {
         byte[] bytes = Encoding.UTF8.GetBytes(msg.ToJsonString() + "\n");
-        lock (sendLock)
+        lock (tcp)
         {
-            if (stream == null || closed)
-            {
-                return;
-            }
             try
             {
-                stream.Write(bytes, 0, bytes.Length);
+                if (stream != null && !closed)
+                {
+                    stream.Write(bytes);
+                }
             }
             catch (Exception)
             {
@@ -99,10 +90,7 @@ internal class PhotonConnection
     public void Close()
     {
         closed = true;
-        if (pingTimer != null)
-        {
-            pingTimer.Dispose();
-        }
+        pingTimer?.Dispose();
         tcp.Close();
     }
 }

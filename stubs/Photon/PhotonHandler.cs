@@ -1,5 +1,4 @@
-// Stand-in for the Photon PUN client: the hidden DontDestroyOnLoad object whose Update runs the client on
-// the main thread (incoming messages, callbacks, OnPhotonSerializeView).
+// Stand-in for the Photon PUN client: the hidden persistent object that runs the client each frame.
 using UnityEngine;
 
 internal class PhotonHandler : MonoBehaviour
@@ -9,9 +8,9 @@ internal class PhotonHandler : MonoBehaviour
         PhotonNetwork.Pump();
     }
 
+    // A level load asked for this frame takes effect at the next one; messages wait until then.
     private void LateUpdate()
     {
-        // A level load asked for this frame takes effect at the next one; messages wait until then.
         PhotonNetwork.loadingLevel = false;
     }
 }

@@ -1,5 +1,4 @@
-// Stand-in for the Photon PUN client: the small types the scripts use (ClientState, PhotonPlayer, Room,
-// RoomOptions, TypedLobby, PhotonStream, PhotonMessageInfo, NetworkingPeer).
+// Stand-in for the Photon PUN client: the small types the scripts use.
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
 using UnityEngine;
@@ -18,12 +17,11 @@ public enum ClientState
 public class PhotonPlayer
 {
     public int ID { get; internal set; }
-    public string NickName { get; set; }
+    public string NickName { get; set; } = "";
 
     internal PhotonPlayer(int id)
     {
         ID = id;
-        NickName = "";
     }
 
     public override string ToString()
@@ -34,15 +32,18 @@ public class PhotonPlayer
 
 public class Room
 {
-    internal string name;
-    internal List<PhotonPlayer> players = new List<PhotonPlayer>();
+    internal readonly List<PhotonPlayer> players = new();
+    internal string name, scene;
     internal int masterId;
-    internal string scene;
-    private bool isOpen;
+    internal bool isOpen;
+
+    internal Room()
+    {
+    }
 
     public int MaxPlayers { get; internal set; }
 
-    /// <summary>A closed room is not matched by random joins; setting it tells the server.</summary>
+    // A closed room is not matched by random joins; setting it tells the server.
     public bool IsOpen
     {
         get { return isOpen; }
@@ -51,13 +52,6 @@ public class Room
             isOpen = value;
             PhotonNetwork.Send(new JsonObject { ["op"] = "open", ["open"] = value });
         }
-    }
-
-    internal Room(string name, int maxPlayers, bool isOpen)
-    {
-        this.name = name;
-        MaxPlayers = maxPlayers;
-        this.isOpen = isOpen;
     }
 
     public override string ToString()
@@ -76,25 +70,24 @@ public class TypedLobby
     public static readonly TypedLobby Default = new TypedLobby();
 }
 
-/// <summary>Values written by the owner of a view and read back, in the same order, on the other clients.</summary>
+// What the owner of a view writes, read in the same order on the others.
 public class PhotonStream
 {
-    private readonly bool writing;
     internal readonly List<object> data;
     private int next;
 
     internal PhotonStream(bool writing, List<object> data)
     {
-        this.writing = writing;
+        isWriting = writing;
         this.data = data ?? new List<object>();
     }
 
-    public bool isWriting { get { return writing; } }
-    public bool isReading { get { return !writing; } }
+    public bool isWriting { get; }
+    public bool isReading => !isWriting;
 
     public void SendNext(object obj)
     {
-        if (writing)
+        if (isWriting)
         {
             data.Add(obj);
         }
@@ -102,7 +95,7 @@ public class PhotonStream
 
     public object ReceiveNext()
     {
-        if (writing || next >= data.Count)
+        if (isWriting || next >= data.Count)
         {
             Debug.LogError("PhotonStream.ReceiveNext: no more values");
             return null;
@@ -111,27 +104,13 @@ public class PhotonStream
     }
 }
 
-public struct PhotonMessageInfo
-{
-    /// <summary>The sender's PhotonNetwork.time when it sent the message.</summary>
-    public double timestamp { get; private set; }
-    public PhotonPlayer sender { get; private set; }
-
-    internal PhotonMessageInfo(double timestamp, PhotonPlayer sender)
-    {
-        this.timestamp = timestamp;
-        this.sender = sender;
-    }
-}
+// timestamp: the sender's PhotonNetwork.time when it sent the message.
+public readonly record struct PhotonMessageInfo(double timestamp, PhotonPlayer sender);
 
 public class NetworkingPeer
 {
     internal volatile int lastAck;
 
-    internal NetworkingPeer()
-    {
-    }
-
-    /// <summary>Environment.TickCount when the server last answered (it is pinged every 0.5 s).</summary>
-    public int LastSendAckTime { get { return lastAck; } }
+    // Environment.TickCount when the server last answered (it is pinged every 0.5 s).
+    public int LastSendAckTime => lastAck;
 }

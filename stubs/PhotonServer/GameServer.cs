@@ -1,16 +1,14 @@
-// Stand-in for the Photon game server: a small TCP server on loopback (address from TANKS_SERVER, default
-// 127.0.0.1:5055) speaking one JSON object per line. It holds rooms (name, max players, open, app version,
-// actors numbered 1, 2, 3.., master = lowest remaining actor), matches random joins, relays the clients'
-// instantiate / RPC / serialize / destroy / scene messages to the others in their room (buffering the
-// instantiates and the master's scene for clients that join later), tells the room when a client joins
-// or drops, and answers pings. It prints one line per event.
+// Stand-in for the Photon game server: rooms, matchmaking and relaying between the clients of a room over
+// TCP, one JSON object a line; it prints one line per event.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
 
@@ -18,76 +16,44 @@ public class GameServer
 {
     private class Client
     {
-        public int id;
+        public int id, actor;
         public TcpClient tcp;
-        public BlockingCollection<string> outgoing = new BlockingCollection<string>();
         public Room room;
-        public int actor;
+        public BlockingCollection<string> outgoing = new();
     }
 
     private class Room
     {
-        public string name;
-        public int maxPlayers;
+        public string name, version, scene;
+        public int maxPlayers, nextActor = 1;
         public bool isOpen = true;
-        public string version;
-        public int nextActor = 1;
-        public List<Client> actors = new List<Client>();
-        public List<JsonObject> buffer = new List<JsonObject>();
-        public string scene;
+        public List<Client> actors = new();
+        public List<JsonObject> buffer = new();
 
-        public int Master
-        {
-            get
-            {
-                int master = 0;
-                foreach (Client c in actors)
-                {
-                    if (master == 0 || c.actor < master)
-                    {
-                        master = c.actor;
-                    }
-                }
-                return master;
-            }
-        }
+        public int Master => actors.Min(c => c.actor); // the lowest remaining actor
     }
 
     private readonly object sync = new object();
-    private readonly List<Room> rooms = new List<Room>();
-    private readonly List<Client> clients = new List<Client>();
-    private TcpListener listener;
-    private int nextClient = 1;
-    private int nextRoom = 1;
+    private readonly List<Room> rooms = new();
+    private readonly List<Client> clients = new();
+    private readonly TcpListener listener;
+    private int nextClient = 1, nextRoom = 1;
 
-    /// <summary>The port listened on (useful when the address asked for port 0).</summary>
+    // The port listened on (for an address with port 0).
     public int Port { get; private set; }
 
-    /// <summary>While true the server reads and answers nothing, as a suspended process would.</summary>
+    // While true it reads and answers nothing, as a suspended process would.
     public volatile bool Paused;
 
-    /// <summary>Where the event lines go; Console.Out when null.</summary>
+    // Where the event lines go; Console.Out when null.
     public TextWriter Log;
 
-    /// <summary>"host:port"; null or empty gives TANKS_SERVER or 127.0.0.1:5055.</summary>
+    // "host:port"; null or empty gives TANKS_SERVER or 127.0.0.1:5055.
     public GameServer(string address = null)
     {
-        if (string.IsNullOrEmpty(address))
-        {
-            address = Environment.GetEnvironmentVariable("TANKS_SERVER");
-        }
-        if (string.IsNullOrEmpty(address))
-        {
-            address = "127.0.0.1:5055";
-        }
+        address = new[] { address, Environment.GetEnvironmentVariable("TANKS_SERVER"), "127.0.0.1:5055" }.First(a => !string.IsNullOrEmpty(a));
         int colon = address.LastIndexOf(':');
-        string host = address.Substring(0, colon);
-        IPAddress ip;
-        if (!IPAddress.TryParse(host, out ip))
-        {
-            ip = Dns.GetHostAddresses(host)[0];
-        }
-        listener = new TcpListener(ip, int.Parse(address.Substring(colon + 1)));
+        listener = new TcpListener(Dns.GetHostAddresses(address.Substring(0, colon))[0], int.Parse(address.Substring(colon + 1)));
     }
 
     public void Start()
@@ -95,9 +61,7 @@ public class GameServer
         listener.Start();
         Port = ((IPEndPoint)listener.LocalEndpoint).Port;
         Print("listening on " + listener.LocalEndpoint);
-        Thread thread = new Thread(AcceptLoop);
-        thread.IsBackground = true;
-        thread.Start();
+        StartThread(AcceptLoop);
     }
 
     public void Stop()
@@ -105,41 +69,34 @@ public class GameServer
         listener.Stop();
         lock (sync)
         {
-            foreach (Client c in clients.ToArray())
-            {
-                c.tcp.Close();
-            }
+            clients.ForEach(c => c.tcp.Close());
         }
     }
+
+    private static void StartThread(ThreadStart run) => new Thread(run) { IsBackground = true }.Start();
 
     private void AcceptLoop()
     {
         while (true)
         {
-            TcpClient tcp;
+            Client c = new Client();
             try
             {
-                tcp = listener.AcceptTcpClient();
+                c.tcp = listener.AcceptTcpClient();
             }
             catch (Exception)
             {
                 return;
             }
-            tcp.NoDelay = true;
-            Client c = new Client();
-            c.tcp = tcp;
+            c.tcp.NoDelay = true;
             lock (sync)
             {
                 c.id = nextClient++;
                 clients.Add(c);
                 Print("client " + c.id + " connected");
             }
-            Thread reader = new Thread(() => ReadLoop(c));
-            reader.IsBackground = true;
-            reader.Start();
-            Thread writer = new Thread(() => WriteLoop(c));
-            writer.IsBackground = true;
-            writer.Start();
+            StartThread(() => ReadLoop(c));
+            StartThread(() => WriteLoop(c));
         }
     }
 
@@ -147,34 +104,26 @@ public class GameServer
     {
         try
         {
-            StreamReader reader = new StreamReader(c.tcp.GetStream(), new UTF8Encoding(false));
-            string line;
-            while ((line = reader.ReadLine()) != null)
+            StreamReader reader = new StreamReader(c.tcp.GetStream());
+            for (string line; (line = reader.ReadLine()) != null;)
             {
                 while (Paused)
                 {
                     Thread.Sleep(10);
                 }
-                JsonObject msg = null;
-                try
+                lock (sync)
                 {
-                    msg = JsonNode.Parse(line) as JsonObject;
-                }
-                catch (Exception)
-                {
-                }
-                if (msg != null)
-                {
-                    lock (sync)
+                    try
                     {
-                        try
-                        {
-                            Handle(c, msg);
-                        }
-                        catch (Exception e)
-                        {
-                            Print("client " + c.id + " sent a bad message: " + e.Message);
-                        }
+                        Handle(c, JsonNode.Parse(line) as JsonObject);
+                    }
+                    catch (JsonException)
+                    {
+                        // not JSON: ignored
+                    }
+                    catch (Exception e)
+                    {
+                        Print("client " + c.id + " sent a bad message: " + e.Message);
                     }
                 }
             }
@@ -199,8 +148,7 @@ public class GameServer
             Stream stream = c.tcp.GetStream();
             foreach (string line in c.outgoing.GetConsumingEnumerable())
             {
-                byte[] bytes = Encoding.UTF8.GetBytes(line + "\n");
-                stream.Write(bytes, 0, bytes.Length);
+                stream.Write(Encoding.UTF8.GetBytes(line + "\n"));
             }
         }
         catch (Exception)
@@ -211,7 +159,7 @@ public class GameServer
 
     private void Handle(Client c, JsonObject msg)
     {
-        string op = (string)msg["op"];
+        string op = (string)msg?["op"];
         switch (op)
         {
             case "ping":
@@ -221,54 +169,39 @@ public class GameServer
                 Print("client " + c.id + " joined the lobby (version " + (string)msg["version"] + ")");
                 Send(c, new JsonObject { ["op"] = "lobby", ["time"] = Environment.TickCount64 });
                 break;
-            case "joinRandom":
-                if (c.room == null)
+            case "joinRandom" when c.room == null:
+                Room found = rooms.Find(r => r.isOpen && r.actors.Count < r.maxPlayers && r.version == (string)msg["version"]);
+                if (found != null)
                 {
-                    string version = (string)msg["version"];
-                    Room found = rooms.Find(r => r.isOpen && r.actors.Count < r.maxPlayers && r.version == version);
-                    if (found == null)
-                    {
-                        Print("client " + c.id + " random join failed");
-                        Send(c, new JsonObject { ["op"] = "joinFailed" });
-                    }
-                    else
-                    {
-                        Join(c, found);
-                    }
+                    Join(c, found);
+                    break;
                 }
+                Print("client " + c.id + " random join failed");
+                Send(c, new JsonObject { ["op"] = "joinFailed" });
                 break;
-            case "create":
-                if (c.room == null)
+            case "create" when c.room == null:
+                string name = (string)msg["name"];
+                if (string.IsNullOrEmpty(name))
                 {
-                    string name = (string)msg["name"];
-                    if (string.IsNullOrEmpty(name))
-                    {
-                        name = "room" + nextRoom++;
-                    }
-                    if (rooms.Exists(r => r.name == name))
-                    {
-                        Print("client " + c.id + " create failed: " + name + " exists");
-                        Send(c, new JsonObject { ["op"] = "createFailed" });
-                        break;
-                    }
-                    Room room = new Room();
-                    room.name = name;
-                    room.maxPlayers = (int)msg["max"];
-                    room.version = (string)msg["version"];
-                    rooms.Add(room);
-                    Print("room " + name + " created (max " + room.maxPlayers + ", version " + room.version + ")");
-                    Join(c, room);
+                    name = "room" + nextRoom++;
                 }
+                if (rooms.Exists(r => r.name == name))
+                {
+                    Print("client " + c.id + " create failed: " + name + " exists");
+                    Send(c, new JsonObject { ["op"] = "createFailed" });
+                    break;
+                }
+                Room room = new Room { name = name, maxPlayers = (int)msg["max"], version = (string)msg["version"] };
+                rooms.Add(room);
+                Print("room " + name + " created (max " + room.maxPlayers + ", version " + room.version + ")");
+                Join(c, room);
                 break;
             case "leave":
                 LeaveRoom(c, true);
                 break;
-            case "open":
-                if (c.room != null)
-                {
-                    c.room.isOpen = (bool)msg["open"];
-                    Print("room " + c.room.name + (c.room.isOpen ? " opened" : " closed"));
-                }
+            case "open" when c.room != null:
+                c.room.isOpen = (bool)msg["open"];
+                Print("room " + c.room.name + (c.room.isOpen ? " opened" : " closed"));
                 break;
             case "inst":
             case "rpc":
@@ -284,49 +217,36 @@ public class GameServer
     private void Relay(Client c, string op, JsonObject msg)
     {
         Room room = c.room;
-        if (room == null)
+        if (room == null || (op == "scene" && c.actor != room.Master))
         {
             return;
         }
         msg["sender"] = c.actor;
         string who = "room " + room.name + " actor " + c.actor + ": ";
-        if (op == "inst")
+        switch (op)
         {
-            room.buffer.Add((JsonObject)msg.DeepClone());
-            Print(who + "instantiate " + (string)msg["prefab"] + " view " + (int)msg["id"]);
+            case "inst":
+                room.buffer.Add((JsonObject)msg.DeepClone());
+                Print(who + "instantiate " + (string)msg["prefab"] + " view " + (int)msg["id"]);
+                break;
+            case "destroyPlayer":
+                int actor = (int)msg["actor"];
+                room.buffer.RemoveAll(m => (int)m["sender"] == actor);
+                Print(who + "destroy objects of actor " + actor);
+                break;
+            case "destroyAll":
+                room.buffer.Clear();
+                Print(who + "destroy all");
+                break;
+            case "scene":
+                room.scene = (string)msg["name"];
+                Print(who + "load scene " + room.scene);
+                break;
+            case "rpc":
+                Print(who + "rpc " + (string)msg["method"] + " view " + (int)msg["view"]);
+                break;
         }
-        else if (op == "destroyPlayer")
-        {
-            int actor = (int)msg["actor"];
-            room.buffer.RemoveAll(m => (int)m["sender"] == actor);
-            Print(who + "destroy objects of actor " + actor);
-        }
-        else if (op == "destroyAll")
-        {
-            room.buffer.Clear();
-            Print(who + "destroy all");
-        }
-        else if (op == "scene")
-        {
-            if (c.actor != room.Master)
-            {
-                return;
-            }
-            room.scene = (string)msg["name"];
-            Print(who + "load scene " + room.scene);
-        }
-        else if (op == "rpc")
-        {
-            Print(who + "rpc " + (string)msg["method"] + " view " + (int)msg["view"]);
-        }
-        string line = msg.ToJsonString();
-        foreach (Client other in room.actors)
-        {
-            if (other != c)
-            {
-                Send(other, line);
-            }
-        }
+        SendAll(room, c, msg);
     }
 
     private void Join(Client c, Room room)
@@ -334,28 +254,14 @@ public class GameServer
         c.room = room;
         c.actor = room.nextActor++;
         room.actors.Add(c);
-        JsonArray players = new JsonArray();
-        foreach (Client a in room.actors)
-        {
-            players.Add(a.actor);
-        }
         Print("client " + c.id + " joined room " + room.name + " as actor " + c.actor + " (" + room.actors.Count + "/" + room.maxPlayers + ")");
         Send(c, new JsonObject
         {
-            ["op"] = "joined", ["room"] = room.name, ["max"] = room.maxPlayers, ["open"] = room.isOpen,
-            ["actor"] = c.actor, ["master"] = room.Master, ["players"] = players, ["scene"] = room.scene
+            ["op"] = "joined", ["room"] = room.name, ["max"] = room.maxPlayers, ["open"] = room.isOpen, ["actor"] = c.actor,
+            ["master"] = room.Master, ["players"] = new JsonArray(room.actors.Select(a => (JsonNode)a.actor).ToArray()), ["scene"] = room.scene
         });
-        foreach (JsonObject buffered in room.buffer)
-        {
-            Send(c, buffered.ToJsonString());
-        }
-        foreach (Client other in room.actors)
-        {
-            if (other != c)
-            {
-                Send(other, new JsonObject { ["op"] = "playerJoined", ["actor"] = c.actor, ["master"] = room.Master });
-            }
-        }
+        room.buffer.ForEach(buffered => Send(c, buffered));
+        SendAll(room, c, new JsonObject { ["op"] = "playerJoined", ["actor"] = c.actor, ["master"] = room.Master });
     }
 
     private void LeaveRoom(Client c, bool reply)
@@ -373,27 +279,33 @@ public class GameServer
         {
             Send(c, new JsonObject { ["op"] = "left" });
         }
-        foreach (Client other in room.actors)
+        if (room.actors.Count > 0)
         {
-            Send(other, new JsonObject { ["op"] = "playerLeft", ["actor"] = c.actor, ["master"] = room.Master });
+            SendAll(room, null, new JsonObject { ["op"] = "playerLeft", ["actor"] = c.actor, ["master"] = room.Master });
         }
-        if (room.actors.Count == 0)
+        else
         {
             rooms.Remove(room);
             Print("room " + room.name + " removed");
         }
     }
 
-    private void Send(Client c, JsonObject msg)
+    private void SendAll(Room room, Client except, JsonObject msg)
     {
-        Send(c, msg.ToJsonString());
+        foreach (Client other in room.actors)
+        {
+            if (other != except)
+            {
+                Send(other, msg);
+            }
+        }
     }
 
-    private void Send(Client c, string line)
+    private void Send(Client c, JsonObject msg)
     {
         try
         {
-            c.outgoing.Add(line);
+            c.outgoing.Add(msg.ToJsonString());
         }
         catch (InvalidOperationException)
         {

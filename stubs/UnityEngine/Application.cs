@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: Application (platform and data folder from the settings TANKS_PLATFORM
-// and TANKS_DATA, read at Engine.Start; OpenURL keeps and logs the last URL) and QualitySettings.
+// and TANKS_DATA, read at Engine.Start) and QualitySettings.
 using System;
 using System.IO;
 
@@ -44,14 +44,11 @@ namespace UnityEngine
             }
         }
 
-        public static string version
-        {
-            get { return "1.0"; }
-        }
+        public static string version => "1.0";
 
         public static int targetFrameRate
         {
-            get { return frameRate; }
+            get => frameRate;
             set
             {
                 frameRate = value;
@@ -59,20 +56,12 @@ namespace UnityEngine
             }
         }
 
-        // Stand-in extra: the last URL given to OpenURL, or null.
-        public static string lastOpenedURL { get; private set; }
-
-        public static void OpenURL(string url)
-        {
-            lastOpenedURL = url;
-            Debug.Log("Application.OpenURL " + url);
-        }
+        public static void OpenURL(string url) => Debug.Log("Application.OpenURL " + url);
 
         internal static void Reset()
         {
             read = false;
             frameRate = -1;
-            lastOpenedURL = null;
             ReadSettings();
         }
 
@@ -90,12 +79,9 @@ namespace UnityEngine
                 platformValue = RuntimePlatform.Android;
                 Debug.LogWarning("TANKS_PLATFORM: unknown platform " + platformSetting + ", using Android");
             }
-            dataPath = Environment.GetEnvironmentVariable("TANKS_DATA");
-            if (string.IsNullOrEmpty(dataPath))
-            {
-                dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "TanksData");
-            }
-            dataPath = Path.GetFullPath(dataPath);
+            dataPath = Path.GetFullPath(Environment.GetEnvironmentVariable("TANKS_DATA") is string setting && setting != ""
+                ? setting
+                : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "TanksData"));
         }
     }
 
@@ -109,14 +95,8 @@ namespace UnityEngine
             Debug.Log("QualitySettings level " + index);
         }
 
-        public static int GetQualityLevel()
-        {
-            return level;
-        }
+        public static int GetQualityLevel() => level;
 
-        internal static void Reset()
-        {
-            level = 2;
-        }
+        internal static void Reset() => level = 2;
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine: audio. No sound is made; AudioSource keeps its state (clip, volume,
-// mute, loop, playing) and logs what it does, one line per action (one-shot sounds are not logged).
+// Stand-in for the Unity engine: audio. No sound is made; AudioSource keeps its state and logs what it
+// does, one line per action (one-shot sounds are not logged).
 namespace UnityEngine
 {
     public class AudioClip : Object
@@ -18,7 +18,7 @@ namespace UnityEngine
 
         public bool mute
         {
-            get { return muted; }
+            get => muted;
             set
             {
                 if (muted != value)

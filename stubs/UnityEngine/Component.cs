@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: Component, Behaviour, MonoBehaviour (Invoke, coroutines) and the
-// yield instructions. The frame loop that runs them is in Engine.cs.
-using System;
+// yield instructions; Engine.cs runs them.
 using System.Collections;
 
 namespace UnityEngine
@@ -9,26 +8,15 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
 
-        public Transform transform
-        {
-            get { return gameObject.transform; }
-        }
+        public Transform transform => gameObject.transform;
 
-        public string tag
-        {
-            get { return gameObject.tag; }
-            set { gameObject.tag = value; }
-        }
+        public string tag => gameObject.tag;
 
-        public T GetComponent<T>()
-        {
-            return gameObject.GetComponent<T>();
-        }
+        public T GetComponent<T>() => gameObject.GetComponent<T>();
 
-        public Component GetComponent(Type type)
-        {
-            return gameObject.GetComponent(type);
-        }
+        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
+
+        public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
 
         // Logs for live objects only (prefab assets being built stay quiet).
         internal void LogAction(string text)
@@ -38,26 +26,13 @@ namespace UnityEngine
                 Debug.Log(GetType().Name + " " + name + ": " + text);
             }
         }
-
-        public T GetComponentInChildren<T>()
-        {
-            return gameObject.GetComponentInChildren<T>();
-        }
-
-        public T[] GetComponentsInChildren<T>()
-        {
-            return gameObject.GetComponentsInChildren<T>();
-        }
     }
 
     public class Behaviour : Component
     {
         public bool enabled { get; set; } = true;
 
-        public bool isActiveAndEnabled
-        {
-            get { return !IsNull(this) && enabled && gameObject.activeInHierarchy; }
-        }
+        public bool isActiveAndEnabled => !IsNull(this) && enabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -66,15 +41,9 @@ namespace UnityEngine
         internal bool started;
 
         // Calls the method (found by the message rule) after time seconds of scaled time.
-        public void Invoke(string methodName, float time)
-        {
-            Engine.AddInvoke(this, methodName, time);
-        }
+        public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time);
 
-        public void CancelInvoke(string methodName)
-        {
-            Engine.CancelInvoke(this, methodName);
-        }
+        public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
 
         // Runs the routine at once up to its first yield; it goes on in the frame loop.
         public Coroutine StartCoroutine(IEnumerator routine)
@@ -98,25 +67,16 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction
+    public sealed class WaitForSeconds(float seconds)
+    {
+        internal readonly float seconds = seconds;
+    }
+
+    public sealed class WaitForFixedUpdate
     {
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float seconds;
-
-        public WaitForSeconds(float seconds)
-        {
-            this.seconds = seconds;
-        }
-    }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal readonly MonoBehaviour owner;
         internal readonly IEnumerator routine;

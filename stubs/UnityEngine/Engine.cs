@@ -1,6 +1,5 @@
-// Stand-in for the Unity engine: the engine itself, driven by the host. It keeps the live objects and
-// the scenes, delivers the messages (Awake, Start, FixedUpdate, Update, LateUpdate, ...) and runs the
-// frame loop: scene loads, fixed steps with physics, Update, Invokes, coroutines, LateUpdate, destroys.
+// Stand-in for the Unity engine: the engine itself, driven by the host. It keeps the objects and scenes,
+// delivers the messages and runs the frame loop.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,55 +10,44 @@ namespace UnityEngine
 {
     public static partial class Engine
     {
-        internal class SceneRecord
+        internal sealed class SceneRecord(string name, int buildIndex)
         {
-            public string name;
-            public int buildIndex;
+            public readonly string name = name;
+            public readonly int buildIndex = buildIndex;
         }
 
-        private class SceneDefinition
+        private record SceneOperation(int buildIndex, bool load, LoadSceneMode mode);
+
+        // A class, not a record: calls are told apart by reference.
+        private sealed class InvokeCall(MonoBehaviour owner, string method, float due)
         {
-            public string name;
-            public Action build;
+            public readonly MonoBehaviour owner = owner;
+            public readonly string method = method;
+            public readonly float due = due;
         }
 
-        private class SceneOperation
-        {
-            public int buildIndex;
-            public bool load;
-            public LoadSceneMode mode;
-        }
+        private record PendingDestroy(Object target, float due);
 
-        private class InvokeCall
-        {
-            public MonoBehaviour owner;
-            public string method;
-            public float due;
-        }
-
-        private class PendingDestroy
-        {
-            public Object target;
-            public float due;
-        }
+        internal const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
         private const float FixedStep = 0.02f;
 
-        internal static readonly SceneRecord DontDestroyScene = new SceneRecord { name = "DontDestroyOnLoad", buildIndex = -1 };
+        internal static readonly SceneRecord DontDestroyScene = new SceneRecord("DontDestroyOnLoad", -1);
 
-        private static readonly List<SceneDefinition> definitions = new List<SceneDefinition>();
+        private static readonly List<string> sceneNames = new List<string>();
+        private static readonly List<Action> sceneBuilds = new List<Action>();
         private static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
         private static readonly Dictionary<(Type, string), MethodInfo> methodCache = new Dictionary<(Type, string), MethodInfo>();
 
-        private static List<GameObject> objects = new List<GameObject>();
-        private static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
-        private static List<MonoBehaviour> toStart = new List<MonoBehaviour>();
-        private static List<GameObject> toWake = new List<GameObject>();
-        private static List<SceneRecord> loaded = new List<SceneRecord>();
-        private static List<SceneOperation> operations = new List<SceneOperation>();
-        private static List<InvokeCall> invokes = new List<InvokeCall>();
-        private static List<Coroutine> coroutines = new List<Coroutine>();
-        private static List<PendingDestroy> destroys = new List<PendingDestroy>();
+        private static readonly List<GameObject> objects = new List<GameObject>();
+        private static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        private static readonly List<MonoBehaviour> toStart = new List<MonoBehaviour>();
+        private static readonly List<GameObject> toWake = new List<GameObject>();
+        private static readonly List<SceneRecord> loaded = new List<SceneRecord>();
+        private static readonly List<SceneOperation> operations = new List<SceneOperation>();
+        private static readonly List<InvokeCall> invokes = new List<InvokeCall>();
+        private static readonly List<Coroutine> coroutines = new List<Coroutine>();
+        private static readonly List<PendingDestroy> destroys = new List<PendingDestroy>();
         private static SceneRecord activeScene;
         private static SceneRecord building;
         private static int prefabDepth;
@@ -71,15 +59,14 @@ namespace UnityEngine
         // Build index = order of registration; registering a name again replaces its build.
         public static void RegisterScene(string name, Action build)
         {
-            foreach (SceneDefinition definition in definitions)
+            int index = sceneNames.IndexOf(name);
+            if (index >= 0)
             {
-                if (definition.name == name)
-                {
-                    definition.build = build;
-                    return;
-                }
+                sceneBuilds[index] = build;
+                return;
             }
-            definitions.Add(new SceneDefinition { name = name, build = build });
+            sceneNames.Add(name);
+            sceneBuilds.Add(build);
         }
 
         // Objects made inside build are assets: no messages, not found, in no scene, kept across loads.
@@ -96,28 +83,24 @@ namespace UnityEngine
             }
         }
 
-        public static void AddResource(string path, Object asset)
-        {
-            resources[path] = asset;
-        }
+        public static void AddResource(string path, Object asset) => resources[path] = asset;
 
-        // Clears all objects, scenes, time, input and layers, re-reads the settings and loads firstScene
-        // (it takes effect in the first Frame). Registered scenes stay.
+        // Clears objects, scenes, time, input and settings, then loads firstScene in the first Frame.
         public static void Start(string firstScene)
         {
             foreach (GameObject go in objects)
             {
                 MarkDestroyed(go);
             }
-            objects = new List<GameObject>();
-            behaviours = new List<MonoBehaviour>();
-            toStart = new List<MonoBehaviour>();
-            toWake = new List<GameObject>();
-            loaded = new List<SceneRecord>();
-            operations = new List<SceneOperation>();
-            invokes = new List<InvokeCall>();
-            coroutines = new List<Coroutine>();
-            destroys = new List<PendingDestroy>();
+            objects.Clear();
+            behaviours.Clear();
+            toStart.Clear();
+            toWake.Clear();
+            loaded.Clear();
+            operations.Clear();
+            invokes.Clear();
+            coroutines.Clear();
+            destroys.Clear();
             resources.Clear();
             activeScene = null;
             building = null;
@@ -138,26 +121,22 @@ namespace UnityEngine
         {
             RunSceneOperations();
             Time.BeginFrame(dt);
-            Input.BeginFrame();
             RunStarts();
-
             fixedAccumulator += Time.deltaTime;
             while (fixedAccumulator >= FixedStep - 1e-5f)
             {
                 fixedAccumulator -= FixedStep;
                 FixedStepOnce();
             }
-
             RunStarts();
             CallAll("Update");
             RunInvokes();
             RunCoroutines(false);
             CallAll("LateUpdate");
             RunDestroys();
-            Input.EndFrame();
         }
 
-        // Calls the message on every active and enabled behaviour that declares it (message rule).
+        // Calls the message on every awoken, enabled and active behaviour that declares it.
         public static void Broadcast(string message, params object[] args)
         {
             foreach (MonoBehaviour behaviour in behaviours.ToArray())
@@ -169,15 +148,9 @@ namespace UnityEngine
             }
         }
 
-        public static IEnumerable<GameObject> AllObjects()
-        {
-            return objects.FindAll(go => !go.destroyed);
-        }
+        public static IEnumerable<GameObject> AllObjects() => objects.FindAll(go => !go.destroyed);
 
-        public static IEnumerable<string> LoadedScenes()
-        {
-            return loaded.ConvertAll(scene => scene.name);
-        }
+        public static IEnumerable<string> LoadedScenes() => loaded.ConvertAll(scene => scene.name);
 
         // ---- objects ----
 
@@ -197,10 +170,7 @@ namespace UnityEngine
             }
         }
 
-        internal static void AddBehaviour(MonoBehaviour behaviour)
-        {
-            behaviours.Add(behaviour);
-        }
+        internal static void AddBehaviour(MonoBehaviour behaviour) => behaviours.Add(behaviour);
 
         internal static IEnumerable<T> FindActive<T>() where T : Object
         {
@@ -232,17 +202,21 @@ namespace UnityEngine
             {
                 return;
             }
+            WakeComponents(go);
+            for (int i = 0; i < go.transform.childCount; i++)
+            {
+                Wake(go.transform.GetChild(i).gameObject);
+            }
+        }
+
+        private static void WakeComponents(GameObject go)
+        {
             foreach (Component component in go.components.ToArray())
             {
-                if (component is MonoBehaviour)
+                if (component is MonoBehaviour behaviour)
                 {
-                    WakeBehaviour((MonoBehaviour)component);
+                    WakeBehaviour(behaviour);
                 }
-            }
-            Transform t = go.transform;
-            for (int i = 0; i < t.childCount; i++)
-            {
-                Wake(t.GetChild(i).gameObject);
             }
         }
 
@@ -257,10 +231,7 @@ namespace UnityEngine
             Send(behaviour, "Awake", null);
         }
 
-        internal static void QueueDestroy(Object target, float delay)
-        {
-            destroys.Add(new PendingDestroy { target = target, due = Time.time + delay });
-        }
+        internal static void QueueDestroy(Object target, float delay) => destroys.Add(new PendingDestroy(target, Time.time + delay));
 
         private static void DestroyNow(Object target)
         {
@@ -268,20 +239,13 @@ namespace UnityEngine
             {
                 return;
             }
-            GameObject go = target as GameObject;
-            if (go != null)
+            if (target is GameObject go)
             {
-                go.transform.DetachAll();
+                go.transform.SetParentLocal(null);
                 MarkDestroyed(go);
                 return;
             }
-            Component component = target as Component;
-            if (component is Transform)
-            {
-                Debug.LogError("Destroying the Transform of " + component.name + " is not allowed");
-                return;
-            }
-            if (component != null)
+            if (target is Component component)
             {
                 component.gameObject.components.Remove(component);
             }
@@ -290,10 +254,9 @@ namespace UnityEngine
 
         private static void MarkDestroyed(GameObject go)
         {
-            Transform t = go.transform;
-            for (int i = 0; i < t.childCount; i++)
+            for (int i = 0; i < go.transform.childCount; i++)
             {
-                MarkDestroyed(t.GetChild(i).gameObject);
+                MarkDestroyed(go.transform.GetChild(i).gameObject);
             }
             foreach (Component component in go.components)
             {
@@ -305,13 +268,9 @@ namespace UnityEngine
         private static void RunDestroys()
         {
             bool any = false;
-            while (true)
+            List<PendingDestroy> due;
+            while ((due = destroys.FindAll(d => d.due <= Time.time)).Count > 0)
             {
-                List<PendingDestroy> due = destroys.FindAll(d => d.due <= Time.time);
-                if (due.Count == 0)
-                {
-                    break;
-                }
                 destroys.RemoveAll(d => d.due <= Time.time);
                 foreach (PendingDestroy d in due)
                 {
@@ -340,32 +299,18 @@ namespace UnityEngine
         // The most-derived declaration (public or private) of the message, walking up to MonoBehaviour.
         internal static MethodInfo FindMethod(Type type, string name)
         {
-            MethodInfo method;
-            if (methodCache.TryGetValue((type, name), out method))
+            if (!methodCache.TryGetValue((type, name), out MethodInfo method))
             {
-                return method;
-            }
-            for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour); t = t.BaseType)
-            {
-                foreach (MethodInfo candidate in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                for (Type t = type; method == null && t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour); t = t.BaseType)
                 {
-                    if (candidate.Name == name && !candidate.IsGenericMethodDefinition)
-                    {
-                        method = candidate;
-                        break;
-                    }
+                    method = Array.Find(t.GetMethods(Declared), m => m.Name == name && !m.IsGenericMethodDefinition);
                 }
-                if (method != null)
-                {
-                    break;
-                }
+                methodCache[(type, name)] = method;
             }
-            methodCache[(type, name)] = method;
             return method;
         }
 
-        // Calls the message on the behaviour if it declares it; false if it does not. An exception is
-        // logged, as the engine does, and the frame goes on.
+        // Calls the message if the behaviour declares it (false if not); an exception is logged.
         internal static bool Send(MonoBehaviour behaviour, string message, object[] args)
         {
             MethodInfo method = FindMethod(behaviour.GetType(), message);
@@ -373,33 +318,12 @@ namespace UnityEngine
             {
                 return false;
             }
-            ParameterInfo[] parameters = method.GetParameters();
-            object[] values = null;
-            if (parameters.Length > 0)
-            {
-                values = new object[parameters.Length];
-                for (int i = 0; i < parameters.Length; i++)
-                {
-                    if (args != null && i < args.Length)
-                    {
-                        values[i] = args[i];
-                    }
-                    else if (parameters[i].HasDefaultValue)
-                    {
-                        values[i] = parameters[i].DefaultValue;
-                    }
-                    else if (parameters[i].ParameterType.IsValueType)
-                    {
-                        values[i] = Activator.CreateInstance(parameters[i].ParameterType);
-                    }
-                }
-            }
+            object[] values = Array.ConvertAll(method.GetParameters(), parameter => ArgumentFor(parameter, args));
             try
             {
-                object result = method.Invoke(behaviour, values);
-                if (result is IEnumerator && behaviour.gameObject.activeInHierarchy)
+                if (method.Invoke(behaviour, values) is IEnumerator routine && behaviour.gameObject.activeInHierarchy)
                 {
-                    behaviour.StartCoroutine((IEnumerator)result);
+                    behaviour.StartCoroutine(routine);
                 }
             }
             catch (TargetInvocationException e)
@@ -409,16 +333,25 @@ namespace UnityEngine
             return true;
         }
 
-        private static bool Runs(MonoBehaviour behaviour)
+        // The given argument, else the parameter's default value.
+        private static object ArgumentFor(ParameterInfo parameter, object[] args)
         {
-            return behaviour.started && !behaviour.destroyed && behaviour.enabled && behaviour.gameObject.activeInHierarchy;
+            if (args != null && parameter.Position < args.Length)
+            {
+                return args[parameter.Position];
+            }
+            if (parameter.HasDefaultValue)
+            {
+                return parameter.DefaultValue;
+            }
+            return parameter.ParameterType.IsValueType ? Activator.CreateInstance(parameter.ParameterType) : null;
         }
 
         private static void CallAll(string message)
         {
             foreach (MonoBehaviour behaviour in behaviours.ToArray())
             {
-                if (Runs(behaviour))
+                if (behaviour.started && !behaviour.destroyed && behaviour.enabled && behaviour.gameObject.activeInHierarchy)
                 {
                     Send(behaviour, message, null);
                 }
@@ -451,7 +384,8 @@ namespace UnityEngine
 
         private static void FixedStepOnce()
         {
-            Time.BeginFixedStep(FixedStep);
+            float frameDelta = Time.deltaTime;
+            Time.deltaTime = FixedStep;
             try
             {
                 RunStarts();
@@ -462,7 +396,7 @@ namespace UnityEngine
             }
             finally
             {
-                Time.EndFixedStep();
+                Time.deltaTime = frameDelta;
             }
         }
 
@@ -470,15 +404,12 @@ namespace UnityEngine
 
         internal static void AddInvoke(MonoBehaviour owner, string method, float delay)
         {
-            InvokeCall call = new InvokeCall { owner = owner, method = method, due = Time.time + delay };
+            InvokeCall call = new InvokeCall(owner, method, Time.time + delay);
             int index = invokes.FindIndex(other => other.due > call.due);
             invokes.Insert(index < 0 ? invokes.Count : index, call);
         }
 
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
-        {
-            invokes.RemoveAll(call => call.owner == owner && call.method == method);
-        }
+        internal static void CancelInvoke(MonoBehaviour owner, string method) => invokes.RemoveAll(call => call.owner == owner && call.method == method);
 
         private static void RunInvokes()
         {
@@ -488,11 +419,7 @@ namespace UnityEngine
                 {
                     break;
                 }
-                if (!invokes.Remove(call) || call.owner.destroyed)
-                {
-                    continue;
-                }
-                if (!Send(call.owner, call.method, null))
+                if (invokes.Remove(call) && !call.owner.destroyed && !Send(call.owner, call.method, null))
                 {
                     Debug.LogError("Trying to Invoke method: " + call.owner.GetType().Name + "." + call.method + " couldn't be called.");
                 }
@@ -527,19 +454,16 @@ namespace UnityEngine
             object current = coroutine.routine.Current;
             coroutine.waitFixed = current is WaitForFixedUpdate;
             coroutine.resumeFrame = coroutine.waitFixed ? fixedSteps + 1 : Time.frameCount + 1;
-            coroutine.resumeTime = current is WaitForSeconds ? Time.time + ((WaitForSeconds)current).seconds : float.MinValue;
+            coroutine.resumeTime = current is WaitForSeconds wait ? Time.time + wait.seconds : float.MinValue;
         }
 
         private static void RunCoroutines(bool fixedStep)
         {
+            int now = fixedStep ? fixedSteps : Time.frameCount;
             foreach (Coroutine coroutine in coroutines.ToArray())
             {
-                if (coroutine.done || coroutine.owner.destroyed || coroutine.waitFixed != fixedStep)
-                {
-                    continue;
-                }
-                int now = fixedStep ? fixedSteps : Time.frameCount;
-                if (now >= coroutine.resumeFrame && Time.time >= coroutine.resumeTime)
+                if (!coroutine.done && !coroutine.owner.destroyed && coroutine.waitFixed == fixedStep
+                    && now >= coroutine.resumeFrame && Time.time >= coroutine.resumeTime)
                 {
                     Step(coroutine);
                 }
@@ -556,7 +480,6 @@ namespace UnityEngine
                     if (ReferenceEquals(t.gameObject, go))
                     {
                         coroutine.done = true;
-                        break;
                     }
                 }
             }
@@ -564,36 +487,23 @@ namespace UnityEngine
 
         // ---- scenes ----
 
-        internal static void QueueSceneOperation(int buildIndex, bool load, LoadSceneMode mode)
-        {
-            operations.Add(new SceneOperation { buildIndex = buildIndex, load = load, mode = mode });
-        }
+        internal static void QueueSceneOperation(int buildIndex, bool load, LoadSceneMode mode) => operations.Add(new SceneOperation(buildIndex, load, mode));
 
-        internal static int BuildIndexOf(string name)
-        {
-            return definitions.FindIndex(d => d.name == name);
-        }
+        internal static int BuildIndexOf(string name) => sceneNames.IndexOf(name);
 
-        internal static int SceneCount
-        {
-            get { return definitions.Count; }
-        }
+        internal static int SceneCount => sceneNames.Count;
 
-        internal static SceneRecord ActiveScene
-        {
-            get { return activeScene; }
-        }
+        internal static SceneRecord ActiveScene => activeScene;
 
-        // Applies the loads and unloads asked for since the last frame, in order, then wakes the objects
-        // of the new scenes once all of them exist.
+        // Applies the loads and unloads asked for since the last frame, then wakes the new objects.
         private static void RunSceneOperations()
         {
             if (operations.Count == 0)
             {
                 return;
             }
-            List<SceneOperation> pending = operations;
-            operations = new List<SceneOperation>();
+            List<SceneOperation> pending = new List<SceneOperation>(operations);
+            operations.Clear();
             foreach (SceneOperation operation in pending)
             {
                 if (operation.load)
@@ -606,55 +516,50 @@ namespace UnityEngine
                 }
             }
             Prune();
-            List<GameObject> woken = toWake;
-            toWake = new List<GameObject>();
-            foreach (GameObject go in woken)
-            {
-                go.pendingWake = false;
-            }
+            List<GameObject> woken = new List<GameObject>(toWake);
+            toWake.Clear();
+            woken.ForEach(go => go.pendingWake = false);
             foreach (GameObject go in woken)
             {
                 if (!go.destroyed && go.activeInHierarchy)
                 {
-                    foreach (Component component in go.components.ToArray())
-                    {
-                        if (component is MonoBehaviour)
-                        {
-                            WakeBehaviour((MonoBehaviour)component);
-                        }
-                    }
+                    WakeComponents(go);
+                }
+            }
+        }
+
+        private static void DestroyRoots(Predicate<SceneRecord> inScene)
+        {
+            foreach (GameObject go in objects.ToArray())
+            {
+                if (!go.destroyed && go.transform.parent == null && inScene(go.sceneRecord))
+                {
+                    MarkDestroyed(go);
                 }
             }
         }
 
         private static void Load(int buildIndex, LoadSceneMode mode)
         {
-            SceneDefinition definition = definitions[buildIndex];
             if (mode == LoadSceneMode.Single)
             {
-                foreach (GameObject go in objects.ToArray())
-                {
-                    if (!go.destroyed && go.transform.parent == null && go.sceneRecord != DontDestroyScene)
-                    {
-                        MarkDestroyed(go);
-                    }
-                }
+                DestroyRoots(scene => scene != DontDestroyScene);
                 loaded.Clear();
             }
-            SceneRecord scene = new SceneRecord { name = definition.name, buildIndex = buildIndex };
-            loaded.Add(scene);
+            SceneRecord record = new SceneRecord(sceneNames[buildIndex], buildIndex);
+            loaded.Add(record);
             if (mode == LoadSceneMode.Single || activeScene == null)
             {
-                activeScene = scene;
+                activeScene = record;
             }
-            building = scene;
+            building = record;
             try
             {
-                definition.build();
+                sceneBuilds[buildIndex]();
             }
             catch (Exception e)
             {
-                Debug.LogError("Building scene " + definition.name + " failed: " + e);
+                Debug.LogError("Building scene " + record.name + " failed: " + e);
             }
             finally
             {
@@ -664,30 +569,19 @@ namespace UnityEngine
 
         private static void Unload(int buildIndex)
         {
-            SceneRecord scene = loaded.Find(s => s.buildIndex == buildIndex);
-            if (scene == null)
+            SceneRecord record = loaded.Find(s => s.buildIndex == buildIndex);
+            if (record == null)
             {
                 return;
             }
-            foreach (GameObject go in objects.ToArray())
-            {
-                if (!go.destroyed && go.transform.parent == null && go.sceneRecord == scene)
-                {
-                    MarkDestroyed(go);
-                }
-            }
-            loaded.Remove(scene);
-            if (activeScene == scene)
+            DestroyRoots(scene => scene == record);
+            loaded.Remove(record);
+            if (activeScene == record)
             {
                 activeScene = loaded.Count > 0 ? loaded[0] : null;
             }
         }
 
-        internal static Object LoadResource(string path)
-        {
-            Object asset;
-            resources.TryGetValue(path, out asset);
-            return asset;
-        }
+        internal static Object LoadResource(string path) => resources.GetValueOrDefault(path);
     }
 }

@@ -11,12 +11,8 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        /// <summary>Current pointer position in screen pixels.</summary>
+        // Pointer position in screen pixels.
         public Vector2 position;
-        /// <summary>Position of the last pointer down on the object.</summary>
-        public Vector2 pressPosition;
-        /// <summary>Move since the previous pointer event on the object (zero on a pointer down).</summary>
-        public Vector2 delta;
     }
 
     public interface IPointerDownHandler
@@ -34,23 +30,15 @@ namespace UnityEngine.EventSystems
         void OnDrag(PointerEventData eventData);
     }
 
-    public interface IPointerClickHandler
-    {
-        void OnPointerClick(PointerEventData eventData);
-    }
-
     public enum EventTriggerType
     {
-        PointerDown = 2,
-        PointerUp = 3,
-        PointerClick = 4,
-        Drag = 5
+        PointerDown,
+        PointerUp,
+        Drag
     }
 
-    /// <summary>
-    /// Passes the pointer events it receives to its entries of the matching type, in list order.
-    /// </summary>
-    public class EventTrigger : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, IDragHandler, IPointerClickHandler
+    // Passes the pointer events it receives to its entries of the matching type, in list order.
+    public class EventTrigger : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, IDragHandler
     {
         public class TriggerEvent : UnityEvent<BaseEventData>
         {
@@ -58,7 +46,7 @@ namespace UnityEngine.EventSystems
 
         public class Entry
         {
-            public EventTriggerType eventID = EventTriggerType.PointerClick;
+            public EventTriggerType eventID;
             public TriggerEvent callback = new TriggerEvent();
         }
 
@@ -75,24 +63,10 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public virtual void OnPointerDown(PointerEventData eventData)
-        {
-            Execute(EventTriggerType.PointerDown, eventData);
-        }
+        public virtual void OnPointerDown(PointerEventData eventData) => Execute(EventTriggerType.PointerDown, eventData);
 
-        public virtual void OnPointerUp(PointerEventData eventData)
-        {
-            Execute(EventTriggerType.PointerUp, eventData);
-        }
+        public virtual void OnPointerUp(PointerEventData eventData) => Execute(EventTriggerType.PointerUp, eventData);
 
-        public virtual void OnDrag(PointerEventData eventData)
-        {
-            Execute(EventTriggerType.Drag, eventData);
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            Execute(EventTriggerType.PointerClick, eventData);
-        }
+        public virtual void OnDrag(PointerEventData eventData) => Execute(EventTriggerType.Drag, eventData);
     }
 }

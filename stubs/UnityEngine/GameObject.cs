@@ -1,8 +1,8 @@
 // Stand-in for the Unity engine: GameObject, a named, layered, tagged holder of components with a
-// Transform first. Objects made inside Engine.MakePrefab are assets; the others are live in a scene.
+// Transform first. Objects made inside Engine.MakePrefab are assets.
 using System;
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -18,50 +18,33 @@ namespace UnityEngine
         internal bool isAsset;
         internal bool pendingWake;
         internal Engine.SceneRecord sceneRecord;
-        private bool active = true;
-        private Transform transformValue;
 
         public int layer;
         public string tag = "Untagged";
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
-        public GameObject(string name)
+        public GameObject(string name, params Type[] components)
         {
             this.name = name;
-            transformValue = new Transform();
-            transformValue.gameObject = this;
-            components.Add(transformValue);
+            transform = new Transform { gameObject = this };
+            this.components.Add(transform);
             Engine.Register(this);
-        }
-
-        public GameObject(string name, params Type[] components) : this(name)
-        {
             foreach (Type type in components)
             {
                 AddComponent(type);
             }
         }
 
-        public Transform transform
-        {
-            get { return transformValue; }
-        }
+        public Transform transform { get; private set; }
 
-        public bool activeSelf
-        {
-            get { return active; }
-        }
+        public bool activeSelf { get; internal set; } = true;
 
         public bool activeInHierarchy
         {
             get
             {
-                for (Transform t = transformValue; t != null; t = t.parent)
+                for (Transform t = transform; t != null; t = t.parent)
                 {
-                    if (!t.gameObject.active)
+                    if (!t.gameObject.activeSelf)
                     {
                         return false;
                     }
@@ -70,24 +53,14 @@ namespace UnityEngine
             }
         }
 
-        internal Scene scene
-        {
-            get { return new Scene(SceneOf()); }
-        }
-
-        internal Engine.SceneRecord SceneOf()
-        {
-            return transformValue.root.gameObject.sceneRecord;
-        }
-
         public void SetActive(bool value)
         {
-            if (active == value)
+            if (activeSelf == value)
             {
                 return;
             }
             bool was = activeInHierarchy;
-            active = value;
+            activeSelf = value;
             if (!was && activeInHierarchy)
             {
                 Engine.Wake(this);
@@ -98,112 +71,50 @@ namespace UnityEngine
             }
         }
 
-        internal void SetActiveSilently(bool value)
-        {
-            active = value;
-        }
-
-        public T AddComponent<T>() where T : Component
-        {
-            return (T)AddComponent(typeof(T));
-        }
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
         public Component AddComponent(Type componentType)
         {
             Component component = AddComponentQuiet(componentType);
-            if (component is MonoBehaviour && !isAsset && !pendingWake && activeInHierarchy)
+            if (component is MonoBehaviour behaviour && !isAsset && !pendingWake && activeInHierarchy)
             {
-                Engine.WakeBehaviour((MonoBehaviour)component);
+                Engine.WakeBehaviour(behaviour);
             }
             return component;
         }
 
-        // Adds the component without waking it (Instantiate wakes the whole copy at the end). A Transform
-        // type replaces the object's transform (RectTransform), keeping its place in the hierarchy.
+        // Adds the component without waking it. A Transform type (RectTransform) replaces the transform.
         internal Component AddComponentQuiet(Type componentType)
         {
-            if (typeof(Transform).IsAssignableFrom(componentType))
+            if (componentType.IsInstanceOfType(transform))
             {
-                if (componentType.IsInstanceOfType(transformValue))
-                {
-                    return transformValue;
-                }
-                Transform replacement = (Transform)Activator.CreateInstance(componentType, true);
-                replacement.gameObject = this;
-                transformValue.MoveTo(replacement);
-                components[components.IndexOf(transformValue)] = replacement;
-                transformValue = replacement;
-                return replacement;
+                return transform;
             }
             Component component = (Component)Activator.CreateInstance(componentType, true);
             component.gameObject = this;
-            components.Add(component);
-            if (component is MonoBehaviour && !isAsset)
+            if (component is Transform replacement)
             {
-                Engine.AddBehaviour((MonoBehaviour)component);
+                transform.MoveTo(replacement);
+                components[components.IndexOf(transform)] = replacement;
+                transform = replacement;
+                return replacement;
+            }
+            components.Add(component);
+            if (component is MonoBehaviour behaviour && !isAsset)
+            {
+                Engine.AddBehaviour(behaviour);
             }
             return component;
         }
 
-        public T GetComponent<T>()
-        {
-            foreach (Component component in components)
-            {
-                if (component is T)
-                {
-                    return (T)(object)component;
-                }
-            }
-            return default(T);
-        }
+        public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
-        public Component GetComponent(Type type)
-        {
-            foreach (Component component in components)
-            {
-                if (type.IsInstanceOfType(component))
-                {
-                    return component;
-                }
-            }
-            return null;
-        }
+        public Component GetComponent(Type type) => components.Find(type.IsInstanceOfType);
 
-        public T[] GetComponents<T>()
-        {
-            List<T> found = new List<T>();
-            foreach (Component component in components)
-            {
-                if (component is T)
-                {
-                    found.Add((T)(object)component);
-                }
-            }
-            return found.ToArray();
-        }
+        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
 
         // Depth first, this object included; only objects active in the hierarchy.
-        public T GetComponentInChildren<T>()
-        {
-            if (!activeInHierarchy)
-            {
-                return default(T);
-            }
-            T own = GetComponent<T>();
-            if (own != null)
-            {
-                return own;
-            }
-            for (int i = 0; i < transformValue.childCount; i++)
-            {
-                T found = transformValue.GetChild(i).gameObject.GetComponentInChildren<T>();
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return default(T);
-        }
+        public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
 
         public T[] GetComponentsInChildren<T>()
         {
@@ -218,14 +129,14 @@ namespace UnityEngine
             {
                 return;
             }
-            found.AddRange(GetComponents<T>());
-            for (int i = 0; i < transformValue.childCount; i++)
+            found.AddRange(components.OfType<T>());
+            for (int i = 0; i < transform.childCount; i++)
             {
-                transformValue.GetChild(i).gameObject.CollectInChildren(found);
+                transform.GetChild(i).gameObject.CollectInChildren(found);
             }
         }
 
-        // Calls the method on every enabled behaviour of this active object that declares it (message rule).
+        // Calls the method on every enabled behaviour of this active object that declares it.
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             if (IsNull(this) || !activeInHierarchy)
@@ -233,13 +144,11 @@ namespace UnityEngine
                 return;
             }
             bool received = false;
-            object[] args = { value };
-            foreach (Component component in components.ToArray())
+            foreach (MonoBehaviour behaviour in components.OfType<MonoBehaviour>().ToArray())
             {
-                MonoBehaviour behaviour = component as MonoBehaviour;
-                if (behaviour != null && !behaviour.destroyed && behaviour.enabled)
+                if (!behaviour.destroyed && behaviour.enabled)
                 {
-                    received |= Engine.Send(behaviour, methodName, args);
+                    received |= Engine.Send(behaviour, methodName, new[] { value });
                 }
             }
             if (!received && options == SendMessageOptions.RequireReceiver)

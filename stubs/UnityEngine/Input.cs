@@ -22,71 +22,36 @@ namespace UnityEngine
 
     public static class Input
     {
-        private static Dictionary<string, float> axes = new Dictionary<string, float>();
+        private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         private static Touch[] currentTouches = new Touch[0];
-        private static bool clickPending;
-        private static bool clickThisFrame;
+        private static int clickFrame = -1;
 
         public static Vector3 mousePosition { get; private set; }
 
-        public static Touch[] touches
-        {
-            get { return (Touch[])currentTouches.Clone(); }
-        }
+        public static Touch[] touches => (Touch[])currentTouches.Clone();
 
-        public static int touchCount
-        {
-            get { return currentTouches.Length; }
-        }
+        public static float GetAxis(string axisName) => axes.GetValueOrDefault(axisName);
 
-        public static float GetAxis(string axisName)
-        {
-            float value;
-            axes.TryGetValue(axisName, out value);
-            return value;
-        }
-
-        public static bool GetMouseButtonDown(int button)
-        {
-            return button == 0 && clickThisFrame;
-        }
+        public static bool GetMouseButtonDown(int button) => button == 0 && Time.frameCount == clickFrame;
 
         // ---- host side ----
 
-        public static void SetAxis(string axis, float value)
-        {
-            axes[axis] = value;
-        }
+        public static void SetAxis(string axis, float value) => axes[axis] = value;
 
-        public static void SetTouches(params Touch[] touches)
-        {
-            currentTouches = touches == null ? new Touch[0] : (Touch[])touches.Clone();
-        }
+        public static void SetTouches(params Touch[] touches) => currentTouches = touches == null ? new Touch[0] : (Touch[])touches.Clone();
 
         public static void ClickMouse(Vector3 screenPos)
         {
             mousePosition = screenPos;
-            clickPending = true;
+            clickFrame = Time.frameCount + 1;
         }
 
         internal static void Reset()
         {
-            axes = new Dictionary<string, float>();
+            axes.Clear();
             currentTouches = new Touch[0];
-            clickPending = false;
-            clickThisFrame = false;
+            clickFrame = -1;
             mousePosition = Vector3.zero;
-        }
-
-        internal static void BeginFrame()
-        {
-            clickThisFrame = clickPending;
-            clickPending = false;
-        }
-
-        internal static void EndFrame()
-        {
-            clickThisFrame = false;
         }
     }
 }

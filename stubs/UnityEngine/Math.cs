@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine: vectors, quaternions, Mathf, Color, Random, Ray and Rect,
-// with Unity's conventions (left-handed, Y up, angles in degrees, Euler order Z, X, Y).
+// Part of the Unity engine stand-in: vector maths with Unity's conventions (left-handed, Y up, degrees).
 using System;
 
 namespace UnityEngine
@@ -15,57 +14,20 @@ namespace UnityEngine
             this.y = y;
         }
 
-        public static Vector2 zero { get { return new Vector2(0, 0); } }
-        public static Vector2 one { get { return new Vector2(1, 1); } }
+        public static Vector2 zero => new Vector2(0, 0);
+        public float magnitude => (float)Math.Sqrt(x * x + y * y);
 
-        public float sqrMagnitude { get { return x * x + y * y; } }
-        public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
+        public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
+        public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
 
-        public Vector2 normalized
-        {
-            get
-            {
-                float m = magnitude;
-                return m > 1e-5f ? this / m : zero;
-            }
-        }
+        public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
+        public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
+        public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
 
-        public static float Distance(Vector2 a, Vector2 b)
-        {
-            return (a - b).magnitude;
-        }
+        public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
+        public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
 
-        public static Vector2 Scale(Vector2 a, Vector2 b)
-        {
-            return new Vector2(a.x * b.x, a.y * b.y);
-        }
-
-        public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
-        public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-        public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
-        public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-        public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
-        public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
-        public static bool operator ==(Vector2 a, Vector2 b) { return (a - b).sqrMagnitude < 1e-10f; }
-        public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
-
-        public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
-        public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
-
-        public override bool Equals(object other)
-        {
-            return other is Vector2 v && x.Equals(v.x) && y.Equals(v.y);
-        }
-
-        public override int GetHashCode()
-        {
-            return HashCode.Combine(x, y);
-        }
-
-        public override string ToString()
-        {
-            return FormattableString.Invariant($"({x:F2}, {y:F2})");
-        }
+        public override string ToString() => FormattableString.Invariant($"({x:F2}, {y:F2})");
     }
 
     public struct Vector3
@@ -81,25 +43,16 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public Vector3(float x, float y)
-        {
-            this.x = x;
-            this.y = y;
-            z = 0;
-        }
+        public static Vector3 zero => new Vector3(0, 0, 0);
+        public static Vector3 one => new Vector3(1, 1, 1);
+        public static Vector3 forward => new Vector3(0, 0, 1);
+        public static Vector3 up => new Vector3(0, 1, 0);
+        public static Vector3 right => new Vector3(1, 0, 0);
 
-        public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
-        public static Vector3 one { get { return new Vector3(1, 1, 1); } }
-        public static Vector3 forward { get { return new Vector3(0, 0, 1); } }
-        public static Vector3 back { get { return new Vector3(0, 0, -1); } }
-        public static Vector3 up { get { return new Vector3(0, 1, 0); } }
-        public static Vector3 down { get { return new Vector3(0, -1, 0); } }
-        public static Vector3 right { get { return new Vector3(1, 0, 0); } }
-        public static Vector3 left { get { return new Vector3(-1, 0, 0); } }
+        public float sqrMagnitude => x * x + y * y + z * z;
+        public float magnitude => (float)Math.Sqrt(sqrMagnitude);
 
-        public float sqrMagnitude { get { return x * x + y * y + z * z; } }
-        public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
-
+        // Unit length, or zero when too short to have a direction.
         public Vector3 normalized
         {
             get
@@ -109,47 +62,27 @@ namespace UnityEngine
             }
         }
 
-        // Makes this vector unit length, or zero when it is too short to have a direction.
         public void Normalize()
         {
             this = normalized;
         }
 
-        public static float Dot(Vector3 a, Vector3 b)
-        {
-            return a.x * b.x + a.y * b.y + a.z * b.z;
-        }
+        public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
 
         public static Vector3 Cross(Vector3 a, Vector3 b)
         {
             return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         }
 
-        public static float Distance(Vector3 a, Vector3 b)
-        {
-            return (a - b).magnitude;
-        }
-
-        public static Vector3 Scale(Vector3 a, Vector3 b)
-        {
-            return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-        }
-
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
-        }
+        public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
+        public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
+        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 
         public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
         {
             Vector3 d = target - current;
             float dist = d.magnitude;
-            if (dist <= maxDistanceDelta || dist == 0f)
-            {
-                return target;
-            }
-            return current + d / dist * maxDistanceDelta;
+            return dist <= maxDistanceDelta || dist == 0f ? target : current + d / dist * maxDistanceDelta;
         }
 
         public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
@@ -157,7 +90,7 @@ namespace UnityEngine
             return inDirection - 2f * Dot(inDirection, inNormal) * inNormal;
         }
 
-        // Critically damped spring towards target; velocity is kept by the caller between calls.
+        // Critically damped spring towards target; the caller keeps the velocity between calls.
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime,
             float maxSpeed, float deltaTime)
         {
@@ -170,20 +103,19 @@ namespace UnityEngine
             float k = omega * deltaTime;
             float decay = 1f / (1f + k + 0.48f * k * k + 0.235f * k * k * k);
             Vector3 change = current - target;
-            Vector3 goal = target;
             float maxChange = maxSpeed * smoothTime;
             if (change.sqrMagnitude > maxChange * maxChange)
             {
                 change = change.normalized * maxChange;
             }
-            target = current - change;
             Vector3 temp = (currentVelocity + omega * change) * deltaTime;
             currentVelocity = (currentVelocity - omega * temp) * decay;
-            Vector3 output = target + (change + temp) * decay;
-            if (Dot(goal - current, output - goal) > 0f)
+            Vector3 output = current - change + (change + temp) * decay;
+            if (Dot(target - current, output - target) > 0f)
             {
-                output = goal;
-                currentVelocity = (output - goal) / deltaTime;
+                // overshot: stop at the target
+                currentVelocity = Vector3.zero;
+                return target;
             }
             return output;
         }
@@ -193,35 +125,24 @@ namespace UnityEngine
             get { return i == 0 ? x : i == 1 ? y : z; }
             set
             {
-                if (i == 0) x = value;
-                else if (i == 1) y = value;
-                else z = value;
+                x = i == 0 ? value : x;
+                y = i == 1 ? value : y;
+                z = i == 2 ? value : z;
             }
         }
 
-        public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
-        public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
-        public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
-        public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
-        public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
-        public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
-        public static bool operator ==(Vector3 a, Vector3 b) { return (a - b).sqrMagnitude < 1e-10f; }
-        public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
+        public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
+        public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
+        public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
+        public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
+        public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
+        public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
+        public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1e-10f;
+        public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
 
-        public override bool Equals(object other)
-        {
-            return other is Vector3 v && x.Equals(v.x) && y.Equals(v.y) && z.Equals(v.z);
-        }
-
-        public override int GetHashCode()
-        {
-            return HashCode.Combine(x, y, z);
-        }
-
-        public override string ToString()
-        {
-            return FormattableString.Invariant($"({x:F2}, {y:F2}, {z:F2})");
-        }
+        public override bool Equals(object other) => other is Vector3 v && x.Equals(v.x) && y.Equals(v.y) && z.Equals(v.z);
+        public override int GetHashCode() => HashCode.Combine(x, y, z);
+        public override string ToString() => FormattableString.Invariant($"({x:F2}, {y:F2}, {z:F2})");
     }
 
     public struct Quaternion
@@ -239,14 +160,14 @@ namespace UnityEngine
             this.w = w;
         }
 
-        public static Quaternion identity { get { return new Quaternion(0, 0, 0, 1); } }
+        public static Quaternion identity => new Quaternion(0, 0, 0, 1);
 
-        public static Quaternion AngleAxis(float angle, Vector3 axis)
+        // Rotation by angle degrees around a unit axis.
+        static Quaternion AngleAxis(float angle, Vector3 axis)
         {
-            Vector3 n = axis.normalized;
             double half = angle * Mathf.Deg2Rad * 0.5;
             float s = (float)Math.Sin(half);
-            return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(half));
+            return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(half));
         }
 
         // Rotates z degrees around z, then x degrees around x, then y degrees around y.
@@ -255,10 +176,7 @@ namespace UnityEngine
             return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
         }
 
-        public static Quaternion Euler(Vector3 euler)
-        {
-            return Euler(euler.x, euler.y, euler.z);
-        }
+        public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
 
         public Vector3 eulerAngles
         {
@@ -273,137 +191,98 @@ namespace UnityEngine
                 float m12 = 2 * (q.y * q.z - q.w * q.x);
                 float m20 = 2 * (q.x * q.z - q.w * q.y);
                 float m22 = 1 - 2 * (q.x * q.x + q.y * q.y);
-                double ex, ey, ez;
                 if (Math.Abs(m12) < 0.99999f)
                 {
-                    ex = Math.Asin(-m12);
-                    ey = Math.Atan2(m02, m22);
-                    ez = Math.Atan2(m10, m11);
+                    return new Vector3(Wrap360(Math.Asin(-m12)), Wrap360(Math.Atan2(m02, m22)), Wrap360(Math.Atan2(m10, m11)));
                 }
-                else
-                {
-                    ex = m12 < 0 ? Math.PI / 2 : -Math.PI / 2;
-                    ey = Math.Atan2(-m20, m00);
-                    ez = 0;
-                }
-                return new Vector3(Wrap360(ex), Wrap360(ey), Wrap360(ez));
+                return new Vector3(Wrap360(m12 < 0 ? Math.PI / 2 : -Math.PI / 2), Wrap360(Math.Atan2(-m20, m00)), 0);
             }
         }
 
+        // Degrees in 0..360; also turns -0 and values just under 360 into 0.
         static float Wrap360(double radians)
         {
-            double d = radians * (180.0 / Math.PI);
-            d %= 360.0;
+            double d = radians * (180.0 / Math.PI) % 360.0;
             if (d < 0)
             {
                 d += 360.0;
             }
-            if (d >= 360.0 - 1e-4 || d == 0)
-            {
-                d = 0; // also turns -0 into 0
-            }
-            return (float)d;
+            return d >= 360.0 - 1e-4 || d == 0 ? 0f : (float)d;
         }
 
         public static Quaternion LookRotation(Vector3 forward)
-        {
-            return LookRotation(forward, Vector3.up);
-        }
-
-        public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
         {
             Vector3 f = forward.normalized;
             if (f == Vector3.zero)
             {
                 return identity;
             }
-            Vector3 r = Vector3.Cross(upwards, f);
+            Vector3 r = Vector3.Cross(Vector3.up, f);
             if (r.sqrMagnitude < 1e-10f)
             {
-                // forward is parallel to up: any right vector perpendicular to forward will do
-                r = Vector3.Cross(Math.Abs(f.x) < 0.9f ? Vector3.right : Vector3.forward, f);
-                r = Vector3.Cross(f, r);
+                // forward is vertical: any right vector perpendicular to it will do
+                r = Vector3.Cross(f, Vector3.Cross(Math.Abs(f.x) < 0.9f ? Vector3.right : Vector3.forward, f));
             }
             r = r.normalized;
-            Vector3 u = Vector3.Cross(f, r);
-            return FromBasis(r, u, f);
+            return FromBasis(r, Vector3.Cross(f, r), f);
         }
 
         // Quaternion of the rotation matrix whose columns are the rotated x, y and z axes.
         static Quaternion FromBasis(Vector3 r, Vector3 u, Vector3 f)
         {
-            float m00 = r.x, m01 = u.x, m02 = f.x;
-            float m10 = r.y, m11 = u.y, m12 = f.y;
-            float m20 = r.z, m21 = u.z, m22 = f.z;
-            float trace = m00 + m11 + m22;
+            float trace = r.x + u.y + f.z;
             Quaternion q;
             if (trace > 0)
             {
                 float s = (float)Math.Sqrt(trace + 1) * 2;
-                q = new Quaternion((m21 - m12) / s, (m02 - m20) / s, (m10 - m01) / s, 0.25f * s);
+                q = new Quaternion((u.z - f.y) / s, (f.x - r.z) / s, (r.y - u.x) / s, 0.25f * s);
             }
-            else if (m00 > m11 && m00 > m22)
+            else if (r.x > u.y && r.x > f.z)
             {
-                float s = (float)Math.Sqrt(1 + m00 - m11 - m22) * 2;
-                q = new Quaternion(0.25f * s, (m01 + m10) / s, (m02 + m20) / s, (m21 - m12) / s);
+                float s = (float)Math.Sqrt(1 + r.x - u.y - f.z) * 2;
+                q = new Quaternion(0.25f * s, (u.x + r.y) / s, (f.x + r.z) / s, (u.z - f.y) / s);
             }
-            else if (m11 > m22)
+            else if (u.y > f.z)
             {
-                float s = (float)Math.Sqrt(1 + m11 - m00 - m22) * 2;
-                q = new Quaternion((m01 + m10) / s, 0.25f * s, (m12 + m21) / s, (m02 - m20) / s);
+                float s = (float)Math.Sqrt(1 + u.y - r.x - f.z) * 2;
+                q = new Quaternion((u.x + r.y) / s, 0.25f * s, (f.y + u.z) / s, (f.x - r.z) / s);
             }
             else
             {
-                float s = (float)Math.Sqrt(1 + m22 - m00 - m11) * 2;
-                q = new Quaternion((m02 + m20) / s, (m12 + m21) / s, 0.25f * s, (m10 - m01) / s);
+                float s = (float)Math.Sqrt(1 + f.z - r.x - u.y) * 2;
+                q = new Quaternion((f.x + r.z) / s, (f.y + u.z) / s, 0.25f * s, (r.y - u.x) / s);
             }
             return Normalize(q);
         }
 
-        public static float Dot(Quaternion a, Quaternion b)
-        {
-            return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-        }
-
-        // Angle in degrees between two rotations.
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-            return dot > 0.999999f ? 0f : (float)(Math.Acos(dot) * 2.0 * Mathf.Rad2Deg);
-        }
+        static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 
         public static Quaternion Inverse(Quaternion q)
         {
             float n = Dot(q, q);
-            if (n == 0f)
-            {
-                return identity;
-            }
-            return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
+            return n == 0f ? identity : new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
         }
 
         public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
         {
-            float angle = Angle(from, to);
-            if (angle == 0f)
+            float dot = Math.Min(Math.Abs(Dot(from, to)), 1f);
+            if (dot > 0.999999f)
             {
                 return to;
             }
+            float angle = (float)(Math.Acos(dot) * 2.0 * Mathf.Rad2Deg);
             return Slerp(from, to, Math.Min(1f, maxDegreesDelta / angle));
         }
 
         public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
         {
             t = Mathf.Clamp01(t);
-            if (Dot(a, b) < 0)
-            {
-                b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-            }
-            return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t,
-                a.w + (b.w - a.w) * t));
+            float sign = Dot(a, b) < 0 ? -1f : 1f;
+            return Normalize(new Quaternion(a.x + (sign * b.x - a.x) * t, a.y + (sign * b.y - a.y) * t,
+                a.z + (sign * b.z - a.z) * t, a.w + (sign * b.w - a.w) * t));
         }
 
-        internal static Quaternion Slerp(Quaternion a, Quaternion b, float t)
+        static Quaternion Slerp(Quaternion a, Quaternion b, float t)
         {
             float dot = Dot(a, b);
             if (dot < 0)
@@ -423,14 +302,10 @@ namespace UnityEngine
                 a.w * wa + b.w * wb));
         }
 
-        internal static Quaternion Normalize(Quaternion q)
+        static Quaternion Normalize(Quaternion q)
         {
             float n = (float)Math.Sqrt(Dot(q, q));
-            if (n < 1e-12f)
-            {
-                return identity;
-            }
-            return new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
+            return n < 1e-12f ? identity : new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
         }
 
         public static Quaternion operator *(Quaternion a, Quaternion b)
@@ -448,24 +323,6 @@ namespace UnityEngine
             Vector3 t = 2f * Vector3.Cross(u, v);
             return v + q.w * t + Vector3.Cross(u, t);
         }
-
-        public static bool operator ==(Quaternion a, Quaternion b) { return Dot(a, b) > 0.999999f; }
-        public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
-
-        public override bool Equals(object other)
-        {
-            return other is Quaternion q && x.Equals(q.x) && y.Equals(q.y) && z.Equals(q.z) && w.Equals(q.w);
-        }
-
-        public override int GetHashCode()
-        {
-            return HashCode.Combine(x, y, z, w);
-        }
-
-        public override string ToString()
-        {
-            return FormattableString.Invariant($"({x:F5}, {y:F5}, {z:F5}, {w:F5})");
-        }
     }
 
     public static class Mathf
@@ -475,35 +332,15 @@ namespace UnityEngine
         public const float Deg2Rad = (float)(Math.PI / 180.0);
         public const float Rad2Deg = (float)(180.0 / Math.PI);
 
-        public static float Sin(float f) { return (float)Math.Sin(f); }
-        public static float Cos(float f) { return (float)Math.Cos(f); }
-        public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
-        public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
-        public static float Abs(float f) { return Math.Abs(f); }
-        public static float Min(float a, float b) { return a < b ? a : b; }
-        public static int Min(int a, int b) { return a < b ? a : b; }
-        public static float Max(float a, float b) { return a > b ? a : b; }
-        public static int Max(int a, int b) { return a > b ? a : b; }
-
-        public static float Clamp(float value, float min, float max)
-        {
-            return value < min ? min : value > max ? max : value;
-        }
-
-        public static int Clamp(int value, int min, int max)
-        {
-            return value < min ? min : value > max ? max : value;
-        }
-
-        public static float Clamp01(float value)
-        {
-            return value < 0f ? 0f : value > 1f ? 1f : value;
-        }
-
-        public static float Lerp(float a, float b, float t)
-        {
-            return a + (b - a) * Clamp01(t);
-        }
+        public static float Sin(float f) => (float)Math.Sin(f);
+        public static float Cos(float f) => (float)Math.Cos(f);
+        public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
+        public static float Min(float a, float b) => a < b ? a : b;
+        public static int Min(int a, int b) => a < b ? a : b;
+        public static float Max(float a, float b) => a > b ? a : b;
+        public static int Max(int a, int b) => a > b ? a : b;
+        public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
+        public static float Clamp01(float value) => Clamp(value, 0f, 1f);
     }
 
     public struct Color
@@ -521,85 +358,31 @@ namespace UnityEngine
             this.a = a;
         }
 
-        public Color(float r, float g, float b) : this(r, g, b, 1f)
-        {
-        }
-
-        public static Color black { get { return new Color(0, 0, 0, 1); } }
-        public static Color white { get { return new Color(1, 1, 1, 1); } }
-        public static Color clear { get { return new Color(0, 0, 0, 0); } }
-
-        public static bool operator ==(Color x, Color y) { return x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a; }
-        public static bool operator !=(Color x, Color y) { return !(x == y); }
-
-        public override bool Equals(object other)
-        {
-            return other is Color c && this == c;
-        }
-
-        public override int GetHashCode()
-        {
-            return HashCode.Combine(r, g, b, a);
-        }
-
-        public override string ToString()
-        {
-            return FormattableString.Invariant($"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})");
-        }
+        public static Color black => new Color(0, 0, 0, 1);
+        public static Color white => new Color(1, 1, 1, 1);
     }
 
     public static class Random
     {
-        static System.Random rng = new System.Random();
-
-        // Reseeds the generator so that a run can be repeated.
-        public static void InitState(int seed)
-        {
-            rng = new System.Random(seed);
-        }
+        static readonly System.Random rng = new System.Random();
 
         // Float range: both ends included.
-        public static float Range(float min, float max)
-        {
-            return min + (float)rng.NextDouble() * (max - min);
-        }
+        public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);
 
         // Int range: min included, max excluded (min when max <= min).
-        public static int Range(int min, int max)
-        {
-            return max > min ? rng.Next(min, max) : min;
-        }
-
-        public static float value { get { return (float)rng.NextDouble(); } }
+        public static int Range(int min, int max) => max > min ? rng.Next(min, max) : min;
     }
 
     public struct Ray
     {
-        Vector3 dir;
-
         public Ray(Vector3 origin, Vector3 direction)
         {
             this.origin = origin;
-            dir = direction.normalized;
+            this.direction = direction.normalized;
         }
 
-        public Vector3 origin { get; set; }
-
-        public Vector3 direction
-        {
-            get { return dir; }
-            set { dir = value.normalized; }
-        }
-
-        public Vector3 GetPoint(float distance)
-        {
-            return origin + dir * distance;
-        }
-
-        public override string ToString()
-        {
-            return "Origin: " + origin + ", Dir: " + dir;
-        }
+        public Vector3 origin { get; }
+        public Vector3 direction { get; }
     }
 
     public struct Rect
@@ -617,18 +400,6 @@ namespace UnityEngine
             this.height = height;
         }
 
-        public Vector2 position { get { return new Vector2(x, y); } }
-        public Vector2 size { get { return new Vector2(width, height); } }
-        public Vector2 center { get { return new Vector2(x + width / 2, y + height / 2); } }
-
-        public bool Contains(Vector2 point)
-        {
-            return point.x >= x && point.x < x + width && point.y >= y && point.y < y + height;
-        }
-
-        public override string ToString()
-        {
-            return FormattableString.Invariant($"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})");
-        }
+        public Vector2 size => new Vector2(width, height);
     }
 }

@@ -1,9 +1,9 @@
 // Stand-in for the Unity engine: Object, the base of everything the engine owns. A destroyed object
-// compares equal to null and tests false; Destroy takes effect at the end of the frame; Instantiate
-// deep-copies a GameObject hierarchy with its components and remaps references inside the copy.
+// equals null; Destroy acts at the end of the frame; Instantiate deep-copies a hierarchy.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
@@ -14,17 +14,13 @@ namespace UnityEngine
         internal bool destroyed;
         private string objectName = "";
 
+        // A component's name is its object's name.
         public string name
         {
-            get
-            {
-                Component component = this as Component;
-                return component != null && (object)component.gameObject != null ? component.gameObject.name : objectName;
-            }
+            get => this is Component component ? component.gameObject.name : objectName;
             set
             {
-                Component component = this as Component;
-                if (component != null && (object)component.gameObject != null)
+                if (this is Component component)
                 {
                     component.gameObject.name = value;
                 }
@@ -35,124 +31,51 @@ namespace UnityEngine
             }
         }
 
-        public static implicit operator bool(Object obj)
-        {
-            return !IsNull(obj);
-        }
+        public static implicit operator bool(Object obj) => !IsNull(obj);
 
-        public static bool operator ==(Object a, Object b)
-        {
-            bool aNull = IsNull(a);
-            bool bNull = IsNull(b);
-            if (aNull || bNull)
-            {
-                return aNull && bNull;
-            }
-            return ReferenceEquals(a, b);
-        }
+        public static bool operator ==(Object a, Object b) => IsNull(a) ? IsNull(b) : !IsNull(b) && ReferenceEquals(a, b);
 
-        public static bool operator !=(Object a, Object b)
-        {
-            return !(a == b);
-        }
+        public static bool operator !=(Object a, Object b) => !(a == b);
 
-        public override bool Equals(object other)
-        {
-            Object obj = other as Object;
-            if (other != null && obj == null)
-            {
-                return false;
-            }
-            return this == obj;
-        }
+        public override bool Equals(object other) => (other == null || other is Object) && this == (Object)other;
 
-        public override int GetHashCode()
-        {
-            return RuntimeHelpers.GetHashCode(this);
-        }
+        public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
 
-        public override string ToString()
-        {
-            return name + " (" + GetType().FullName + ")";
-        }
+        public override string ToString() => name + " (" + GetType().FullName + ")";
 
-        internal static bool IsNull(Object obj)
-        {
-            return (object)obj == null || obj.destroyed;
-        }
+        internal static bool IsNull(Object obj) => (object)obj == null || obj.destroyed;
 
         public static void Destroy(Object obj, float t = 0f)
         {
-            if (IsNull(obj))
+            if (!IsNull(obj))
             {
-                return;
+                Engine.QueueDestroy(obj, t);
             }
-            GameObject go = obj is Component ? ((Component)obj).gameObject : obj as GameObject;
-            if ((object)go != null && go.isAsset)
-            {
-                Debug.LogError("Destroying assets is not permitted (" + obj.name + ")");
-                return;
-            }
-            Engine.QueueDestroy(obj, t);
         }
 
         public static void DontDestroyOnLoad(Object target)
         {
-            GameObject go = target as GameObject;
-            if ((object)go == null && target is Component)
+            GameObject go = GameObjectOf(target);
+            if (!IsNull(go))
             {
-                go = ((Component)target).gameObject;
+                go.transform.root.gameObject.sceneRecord = Engine.DontDestroyScene;
             }
-            if (IsNull(go))
-            {
-                return;
-            }
-            go.transform.root.gameObject.sceneRecord = Engine.DontDestroyScene;
         }
 
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            foreach (T found in Engine.FindActive<T>())
-            {
-                return found;
-            }
-            return null;
-        }
+        public static T FindObjectOfType<T>() where T : Object => Engine.FindActive<T>().FirstOrDefault();
 
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            return new List<T>(Engine.FindActive<T>()).ToArray();
-        }
+        public static T[] FindObjectsOfType<T>() where T : Object => Engine.FindActive<T>().ToArray();
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            return (T)Clone(original, false, Vector3.zero, Quaternion.identity);
+            Transform source = SourceOf(original).transform;
+            return Instantiate(original, source.position, source.rotation);
         }
 
+        // Copies the original's whole object hierarchy, remaps references inside it and wakes the copy.
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            return (T)Clone(original, true, position, rotation);
-        }
-
-        // Copies the original's object hierarchy (the whole object of a component), then wakes the copy.
-        private static Object Clone(Object original, bool placed, Vector3 position, Quaternion rotation)
-        {
-            if (IsNull(original))
-            {
-                throw new ArgumentException("The Object you want to instantiate is null.");
-            }
-            GameObject source = original as GameObject;
-            if ((object)source == null && original is Component)
-            {
-                source = ((Component)original).gameObject;
-            }
-            if ((object)source == null)
-            {
-                Object copy = (Object)original.MemberwiseClone();
-                copy.name = original.name + "(Clone)";
-                return copy;
-            }
-
+            GameObject source = SourceOf(original);
             Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             List<Component> sourceComponents = new List<Component>();
             GameObject root = CopyTree(source, null, map, sourceComponents);
@@ -161,50 +84,43 @@ namespace UnityEngine
             {
                 Cloner.CopyFields(component, (Component)map[component], map);
             }
-            Transform t = root.transform;
-            if (placed)
-            {
-                t.position = position;
-                t.rotation = rotation;
-            }
-            else
-            {
-                t.position = source.transform.position;
-                t.rotation = source.transform.rotation;
-            }
-            t.localScale = source.transform.lossyScale;
+            root.transform.position = position;
+            root.transform.rotation = rotation;
+            root.transform.localScale = source.transform.lossyScale;
             Engine.Wake(root);
-            return (Object)map[original];
+            return (T)map[original];
+        }
+
+        internal static GameObject GameObjectOf(Object obj) => obj as GameObject ?? (obj as Component)?.gameObject;
+
+        private static GameObject SourceOf(Object original)
+        {
+            if (IsNull(original))
+            {
+                throw new ArgumentException("The Object you want to instantiate is null.");
+            }
+            return GameObjectOf(original);
         }
 
         private static GameObject CopyTree(GameObject source, Transform parent, Dictionary<object, object> map, List<Component> sourceComponents)
         {
             GameObject copy = new GameObject(source.name);
-            copy.SetActiveSilently(source.activeSelf);
+            copy.activeSelf = source.activeSelf;
             copy.layer = source.layer;
             copy.tag = source.tag;
             map[source] = copy;
-            Transform sourceTransform = source.transform;
-            if (sourceTransform.GetType() != typeof(Transform))
+            // The Transform comes first, so a RectTransform replaces the copy's Transform before the rest.
+            foreach (Component component in source.components)
             {
-                copy.AddComponentQuiet(sourceTransform.GetType());
+                map[component] = copy.AddComponentQuiet(component.GetType());
+                sourceComponents.Add(component);
             }
+            Transform sourceTransform = source.transform;
             Transform copyTransform = copy.transform;
-            map[sourceTransform] = copyTransform;
-            sourceComponents.Add(sourceTransform);
             copyTransform.SetParentLocal(parent);
             copyTransform.localPosition = sourceTransform.localPosition;
             copyTransform.localRotation = sourceTransform.localRotation;
             copyTransform.localScale = sourceTransform.localScale;
-            foreach (Component component in source.components.ToArray())
-            {
-                if (component is Transform)
-                {
-                    continue;
-                }
-                map[component] = copy.AddComponentQuiet(component.GetType());
-                sourceComponents.Add(component);
-            }
             for (int i = 0; i < sourceTransform.childCount; i++)
             {
                 CopyTree(sourceTransform.GetChild(i).gameObject, copyTransform, map, sourceComponents);
@@ -213,17 +129,15 @@ namespace UnityEngine
         }
     }
 
-    // Field copying for Instantiate. Engine components (this assembly) copy all their fields; script
-    // components copy what Unity serializes: public or [SerializeField] fields of serializable types.
-    // References to objects inside the copied hierarchy are replaced by their copies.
+    // Field copying for Instantiate: engine components copy all their fields, scripts what Unity
+    // serializes. References into the copied hierarchy become references to the copies.
     internal static class Cloner
     {
         private static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
 
         internal static void CopyFields(Component source, Component copy, Dictionary<object, object> map)
         {
-            Behaviour behaviour = source as Behaviour;
-            if (behaviour != null)
+            if (source is Behaviour behaviour)
             {
                 ((Behaviour)copy).enabled = behaviour.enabled;
             }
@@ -235,29 +149,17 @@ namespace UnityEngine
 
         private static FieldInfo[] Fields(Type type)
         {
-            FieldInfo[] cached;
-            if (fieldCache.TryGetValue(type, out cached))
+            if (!fieldCache.TryGetValue(type, out FieldInfo[] cached))
             {
-                return cached;
-            }
-            List<FieldInfo> fields = new List<FieldInfo>();
-            for (Type t = type; t != null && !IsCoreType(t); t = t.BaseType)
-            {
-                bool engine = t.Assembly == typeof(Object).Assembly;
-                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                List<FieldInfo> fields = new List<FieldInfo>();
+                for (Type t = type; !IsCoreType(t); t = t.BaseType)
                 {
-                    if (field.IsLiteral)
-                    {
-                        continue;
-                    }
-                    if (engine || IsSerialized(field))
-                    {
-                        fields.Add(field);
-                    }
+                    bool engine = t.Assembly == typeof(Object).Assembly;
+                    fields.AddRange(t.GetFields(Engine.Declared).Where(field => !field.IsLiteral && (engine || IsSerialized(field))));
                 }
+                cached = fields.ToArray();
+                fieldCache[type] = cached;
             }
-            cached = fields.ToArray();
-            fieldCache[type] = cached;
             return cached;
         }
 
@@ -266,17 +168,11 @@ namespace UnityEngine
             return t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour) || t == typeof(Transform);
         }
 
-        internal static bool IsSerialized(FieldInfo field)
+        private static bool IsSerialized(FieldInfo field)
         {
-            if (field.IsStatic || field.IsInitOnly || field.IsNotSerialized)
-            {
-                return false;
-            }
-            if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null)
-            {
-                return false;
-            }
-            return IsSerializableType(field.FieldType);
+            return !field.IsStatic && !field.IsInitOnly && !field.IsNotSerialized
+                && (field.IsPublic || field.GetCustomAttribute<SerializeField>() != null)
+                && IsSerializableType(field.FieldType);
         }
 
         private static bool IsSerializableType(Type t)
@@ -285,11 +181,11 @@ namespace UnityEngine
             {
                 return IsSerializableType(t.GetElementType());
             }
-            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+            if (IsList(t))
             {
                 return IsSerializableType(t.GetGenericArguments()[0]);
             }
-            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || t.IsValueType)
+            if (t.IsValueType)
             {
                 return true;
             }
@@ -297,22 +193,19 @@ namespace UnityEngine
             {
                 return false;
             }
-            return typeof(Object).IsAssignableFrom(t) || t.Assembly == typeof(Object).Assembly || t.IsSerializable;
+            return t == typeof(string) || typeof(Object).IsAssignableFrom(t) || t.Assembly == typeof(Object).Assembly || t.IsSerializable;
         }
+
+        private static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
 
         private static object CopyValue(object value, Dictionary<object, object> map)
         {
-            if (value == null || value is string || value is Delegate)
+            if (value == null || value is string || value is Delegate || value.GetType().IsPrimitive || value.GetType().IsEnum)
             {
                 return value;
             }
             Type type = value.GetType();
-            if (type.IsPrimitive || type.IsEnum)
-            {
-                return value;
-            }
-            object mapped;
-            if (!type.IsValueType && map.TryGetValue(value, out mapped))
+            if (!type.IsValueType && map.TryGetValue(value, out object mapped))
             {
                 return mapped;
             }
@@ -320,30 +213,27 @@ namespace UnityEngine
             {
                 return value;
             }
-            if (value is Array)
+            if (value is Array array)
             {
-                Array array = (Array)value;
-                Array copy = Array.CreateInstance(type.GetElementType(), array.Length);
-                map[value] = copy;
+                Array arrayCopy = Array.CreateInstance(type.GetElementType(), array.Length);
+                map[value] = arrayCopy;
                 for (int i = 0; i < array.Length; i++)
                 {
-                    copy.SetValue(CopyValue(array.GetValue(i), map), i);
+                    arrayCopy.SetValue(CopyValue(array.GetValue(i), map), i);
                 }
-                return copy;
+                return arrayCopy;
             }
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            if (IsList(type))
             {
-                IList list = (IList)value;
-                IList copy = (IList)Activator.CreateInstance(type);
-                map[value] = copy;
-                foreach (object item in list)
+                IList listCopy = (IList)Activator.CreateInstance(type);
+                map[value] = listCopy;
+                foreach (object item in (IList)value)
                 {
-                    copy.Add(CopyValue(item, map));
+                    listCopy.Add(CopyValue(item, map));
                 }
-                return copy;
+                return listCopy;
             }
-            bool deep = type.IsValueType || type.IsSerializable || type.Assembly == typeof(Object).Assembly;
-            if (!deep)
+            if (!type.IsValueType && !type.IsSerializable && type.Assembly != typeof(Object).Assembly)
             {
                 return value;
             }
@@ -352,9 +242,9 @@ namespace UnityEngine
             {
                 map[value] = result;
             }
-            for (Type t = type; t != null && t != typeof(object) && t != typeof(ValueType); t = t.BaseType)
+            for (Type t = type; t != typeof(object) && t != typeof(ValueType); t = t.BaseType)
             {
-                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                foreach (FieldInfo field in t.GetFields(Engine.Declared))
                 {
                     field.SetValue(result, CopyValue(field.GetValue(value), map));
                 }

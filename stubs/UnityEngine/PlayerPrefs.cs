@@ -1,9 +1,8 @@
-// Stand-in for the Unity engine: PlayerPrefs, kept in the file PlayerPrefs.txt of the data folder
-// (Application.persistentDataPath) as a JSON object; every change is written at once.
+// Stand-in for the Unity engine: PlayerPrefs, kept as a JSON object in the file PlayerPrefs.txt of the
+// data folder (Application.persistentDataPath); every change is written at once.
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
-using System.Text.Json.Nodes;
 
 namespace UnityEngine
 {
@@ -11,39 +10,23 @@ namespace UnityEngine
     {
         private static Dictionary<string, object> values;
 
-        public static bool HasKey(string key)
-        {
-            return Values().ContainsKey(key);
-        }
+        public static bool HasKey(string key) => Values().ContainsKey(key);
 
-        public static int GetInt(string key, int defaultValue = 0)
-        {
-            object value;
-            return Values().TryGetValue(key, out value) && value is int ? (int)value : defaultValue;
-        }
+        public static int GetInt(string key, int defaultValue = 0) => Values().GetValueOrDefault(key) is int value ? value : defaultValue;
 
-        public static void SetInt(string key, int value)
+        public static string GetString(string key, string defaultValue = "") => Values().GetValueOrDefault(key) as string ?? defaultValue;
+
+        public static void SetInt(string key, int value) => Set(key, value);
+
+        public static void SetString(string key, string value) => Set(key, value);
+
+        private static void Set(string key, object value)
         {
             Values()[key] = value;
-            Save();
+            File.WriteAllText(FilePath(), JsonSerializer.Serialize(values, new JsonSerializerOptions { WriteIndented = true }));
         }
 
-        public static string GetString(string key, string defaultValue = "")
-        {
-            object value;
-            return Values().TryGetValue(key, out value) && value is string ? (string)value : defaultValue;
-        }
-
-        public static void SetString(string key, string value)
-        {
-            Values()[key] = value;
-            Save();
-        }
-
-        private static string FilePath()
-        {
-            return Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt");
-        }
+        private static string FilePath() => Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt");
 
         private static Dictionary<string, object> Values()
         {
@@ -65,23 +48,15 @@ namespace UnityEngine
             }
             try
             {
-                JsonObject json = JsonNode.Parse(File.ReadAllText(path)) as JsonObject;
-                if (json == null)
+                foreach (KeyValuePair<string, JsonElement> pair in JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(path)))
                 {
-                    return;
-                }
-                foreach (KeyValuePair<string, JsonNode> pair in json)
-                {
-                    JsonValue value = pair.Value as JsonValue;
-                    int number;
-                    string text;
-                    if (value != null && value.TryGetValue(out number))
+                    if (pair.Value.ValueKind == JsonValueKind.String)
+                    {
+                        values[pair.Key] = pair.Value.GetString();
+                    }
+                    else if (pair.Value.ValueKind == JsonValueKind.Number && pair.Value.TryGetInt32(out int number))
                     {
                         values[pair.Key] = number;
-                    }
-                    else if (value != null && value.TryGetValue(out text))
-                    {
-                        values[pair.Key] = text;
                     }
                 }
             }
@@ -89,16 +64,6 @@ namespace UnityEngine
             {
                 Debug.LogWarning("PlayerPrefs: cannot read " + path);
             }
-        }
-
-        private static void Save()
-        {
-            JsonObject json = new JsonObject();
-            foreach (KeyValuePair<string, object> pair in values)
-            {
-                json[pair.Key] = pair.Value is int ? JsonValue.Create((int)pair.Value) : JsonValue.Create((string)pair.Value);
-            }
-            File.WriteAllText(FilePath(), json.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
         }
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine: materials, renderers and particle systems. Nothing is drawn; they keep
-// their state and log what they do, one line per action.
+// Stand-in for the Unity engine: materials, renderers and particle systems. Nothing is drawn; they log
+// what they do, one line per action.
 namespace UnityEngine
 {
     public class Material : Object
@@ -13,7 +13,7 @@ namespace UnityEngine
         // A copy of the array, as in the engine: assign the changed array back.
         public Material[] materials
         {
-            get { return (Material[])materialList.Clone(); }
+            get => (Material[])materialList.Clone();
             set
             {
                 materialList = value == null ? new Material[0] : (Material[])value.Clone();
@@ -28,39 +28,15 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        private Transform[] planes = new Transform[6];
+        public CollisionModule collision => new CollisionModule();
 
-        public bool isPlaying { get; private set; }
+        public void Play() => LogAction("play");
 
-        public CollisionModule collision
-        {
-            get { return new CollisionModule(this); }
-        }
-
-        public void Play()
-        {
-            isPlaying = true;
-            LogAction("play");
-        }
-
-        public void Stop()
-        {
-            isPlaying = false;
-            LogAction("stop");
-        }
-
+        // Collision planes make no difference here.
         public struct CollisionModule
         {
-            private readonly ParticleSystem system;
-
-            internal CollisionModule(ParticleSystem system)
-            {
-                this.system = system;
-            }
-
             public void SetPlane(int index, Transform transform)
             {
-                system.planes[index] = transform;
             }
         }
     }

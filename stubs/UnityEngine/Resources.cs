@@ -3,9 +3,6 @@ namespace UnityEngine
 {
     public static class Resources
     {
-        public static Object Load(string path)
-        {
-            return Engine.LoadResource(path);
-        }
+        public static Object Load(string path) => Engine.LoadResource(path);
     }
 }

@@ -10,22 +10,16 @@ namespace UnityEngine.SceneManagement
 
     public struct Scene
     {
-        internal readonly Engine.SceneRecord record;
+        private readonly Engine.SceneRecord record;
 
         internal Scene(Engine.SceneRecord record)
         {
             this.record = record;
         }
 
-        public string name
-        {
-            get { return record == null ? null : record.name; }
-        }
+        public string name => record?.name;
 
-        public int buildIndex
-        {
-            get { return record == null ? -1 : record.buildIndex; }
-        }
+        public int buildIndex => record == null ? -1 : record.buildIndex;
     }
 
     public static class SceneManager
@@ -60,9 +54,6 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        public static Scene GetActiveScene()
-        {
-            return new Scene(Engine.ActiveScene);
-        }
+        public static Scene GetActiveScene() => new Scene(Engine.ActiveScene);
     }
 }

@@ -5,24 +5,17 @@ namespace UnityEngine
     public static class Time
     {
         private static double scaledTime;
-        private static float savedDelta;
 
         public static float timeScale { get; set; } = 1f;
 
         // Inside FixedUpdate this is the fixed step, as in the engine.
-        public static float deltaTime { get; private set; }
+        public static float deltaTime { get; internal set; }
 
         public static float unscaledDeltaTime { get; private set; }
 
-        public static float fixedDeltaTime
-        {
-            get { return 0.02f; }
-        }
+        public static float fixedDeltaTime => 0.02f;
 
-        public static float time
-        {
-            get { return (float)scaledTime; }
-        }
+        public static float time => (float)scaledTime;
 
         internal static int frameCount { get; private set; }
 
@@ -41,17 +34,6 @@ namespace UnityEngine
             unscaledDeltaTime = dt;
             deltaTime = dt * (timeScale < 0f ? 0f : timeScale);
             scaledTime += deltaTime;
-        }
-
-        internal static void BeginFixedStep(float step)
-        {
-            savedDelta = deltaTime;
-            deltaTime = step;
-        }
-
-        internal static void EndFixedStep()
-        {
-            deltaTime = savedDelta;
         }
     }
 }

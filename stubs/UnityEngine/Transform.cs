@@ -1,114 +1,62 @@
-// Stand-in for the Unity engine: Transform, the place of an object in the hierarchy and in the world
-// (local position, rotation and scale relative to the parent; world values through the parents).
+// Stand-in for the Unity engine: Transform, an object's place in the hierarchy and in the world.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public class Transform : Component
     {
-        private Vector3 localPositionValue = Vector3.zero;
-        private Quaternion localRotationValue = Quaternion.identity;
-        private Vector3 localScaleValue = Vector3.one;
         private Transform parentValue;
         private List<Transform> children = new List<Transform>();
 
-        public Vector3 localPosition
-        {
-            get { return localPositionValue; }
-            set { localPositionValue = value; }
-        }
+        public Vector3 localPosition { get; set; } = Vector3.zero;
 
-        public Quaternion localRotation
-        {
-            get { return localRotationValue; }
-            set { localRotationValue = value; }
-        }
+        public Quaternion localRotation { get; set; } = Quaternion.identity;
 
-        public Vector3 localScale
-        {
-            get { return localScaleValue; }
-            set { localScaleValue = value; }
-        }
+        public Vector3 localScale { get; set; } = Vector3.one;
 
         public Vector3 position
         {
-            get { return parentValue == null ? localPositionValue : parentValue.TransformPoint(localPositionValue); }
-            set { localPositionValue = parentValue == null ? value : parentValue.InverseTransformPoint(value); }
+            get => parentValue == null ? localPosition : parentValue.TransformPoint(localPosition);
+            set => localPosition = parentValue == null ? value : parentValue.InverseTransformPoint(value);
         }
 
         public Quaternion rotation
         {
-            get { return parentValue == null ? localRotationValue : parentValue.rotation * localRotationValue; }
-            set { localRotationValue = parentValue == null ? value : Quaternion.Inverse(parentValue.rotation) * value; }
+            get => parentValue == null ? localRotation : parentValue.rotation * localRotation;
+            set => localRotation = parentValue == null ? value : Quaternion.Inverse(parentValue.rotation) * value;
         }
 
         public Vector3 eulerAngles
         {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
+            get => rotation.eulerAngles;
+            set => rotation = Quaternion.Euler(value);
         }
 
         public Vector3 localEulerAngles
         {
-            get { return localRotationValue.eulerAngles; }
-            set { localRotationValue = Quaternion.Euler(value); }
+            get => localRotation.eulerAngles;
+            set => localRotation = Quaternion.Euler(value);
         }
 
         // World scale, ignoring the skew that rotated parents would give.
-        public Vector3 lossyScale
-        {
-            get { return parentValue == null ? localScaleValue : Vector3.Scale(parentValue.lossyScale, localScaleValue); }
-        }
+        public Vector3 lossyScale => parentValue == null ? localScale : Vector3.Scale(parentValue.lossyScale, localScale);
 
-        public Vector3 right
-        {
-            get { return rotation * Vector3.right; }
-        }
-
-        public Vector3 up
-        {
-            get { return rotation * Vector3.up; }
-        }
-
-        public Vector3 forward
-        {
-            get { return rotation * Vector3.forward; }
-        }
+        public Vector3 right => rotation * Vector3.right;
 
         public Transform parent
         {
-            get { return parentValue; }
-            set { SetParent(value, true); }
+            get => parentValue;
+            set => SetParent(value, true);
         }
 
-        public Transform root
-        {
-            get
-            {
-                Transform t = this;
-                while (t.parentValue != null)
-                {
-                    t = t.parentValue;
-                }
-                return t;
-            }
-        }
+        public Transform root => parentValue == null ? this : parentValue.root;
 
-        public int childCount
-        {
-            get { return children.Count; }
-        }
+        public int childCount => children.Count;
 
-        public Transform GetChild(int index)
-        {
-            return children[index];
-        }
+        public Transform GetChild(int index) => children[index];
 
         // Rotates by Euler angles in local space.
-        public void Rotate(float xAngle, float yAngle, float zAngle)
-        {
-            localRotationValue = localRotationValue * Quaternion.Euler(xAngle, yAngle, zAngle);
-        }
+        public void Rotate(float xAngle, float yAngle, float zAngle) => localRotation *= Quaternion.Euler(xAngle, yAngle, zAngle);
 
         public void SetParent(Transform parent, bool worldPositionStays = true)
         {
@@ -130,8 +78,7 @@ namespace UnityEngine
             SetParentLocal(parent);
             if (worldPositionStays)
             {
-                Vector3 parentScale = parent == null ? Vector3.one : parent.lossyScale;
-                localScaleValue = new Vector3(Divide(worldScale.x, parentScale.x), Divide(worldScale.y, parentScale.y), Divide(worldScale.z, parentScale.z));
+                localScale = Divide(worldScale, parent == null ? Vector3.one : parent.lossyScale);
                 rotation = worldRotation;
                 position = worldPosition;
             }
@@ -157,48 +104,36 @@ namespace UnityEngine
         // Hands this transform's place (values, parent, children) to a replacement (RectTransform).
         internal void MoveTo(Transform replacement)
         {
-            replacement.localPositionValue = localPositionValue;
-            replacement.localRotationValue = localRotationValue;
-            replacement.localScaleValue = localScaleValue;
+            replacement.localPosition = localPosition;
+            replacement.localRotation = localRotation;
+            replacement.localScale = localScale;
             replacement.parentValue = parentValue;
             if (parentValue != null)
             {
                 parentValue.children[parentValue.children.IndexOf(this)] = replacement;
             }
             replacement.children = children;
-            foreach (Transform child in children)
-            {
-                child.parentValue = replacement;
-            }
+            children.ForEach(child => child.parentValue = replacement);
             children = new List<Transform>();
             parentValue = null;
         }
 
-        internal void DetachAll()
+        private Vector3 TransformPoint(Vector3 point)
         {
-            if (parentValue != null)
-            {
-                parentValue.children.Remove(this);
-                parentValue = null;
-            }
-        }
-
-        internal Vector3 TransformPoint(Vector3 point)
-        {
-            Vector3 local = localPositionValue + localRotationValue * Vector3.Scale(localScaleValue, point);
+            Vector3 local = localPosition + localRotation * Vector3.Scale(localScale, point);
             return parentValue == null ? local : parentValue.TransformPoint(local);
         }
 
-        internal Vector3 InverseTransformPoint(Vector3 point)
+        private Vector3 InverseTransformPoint(Vector3 point)
         {
             Vector3 inParent = parentValue == null ? point : parentValue.InverseTransformPoint(point);
-            Vector3 unrotated = Quaternion.Inverse(localRotationValue) * (inParent - localPositionValue);
-            return new Vector3(Divide(unrotated.x, localScaleValue.x), Divide(unrotated.y, localScaleValue.y), Divide(unrotated.z, localScaleValue.z));
+            return Divide(Quaternion.Inverse(localRotation) * (inParent - localPosition), localScale);
         }
 
-        private static float Divide(float a, float b)
+        // Component-wise a / b, with 0 where b is 0.
+        private static Vector3 Divide(Vector3 a, Vector3 b)
         {
-            return b == 0f ? 0f : a / b;
+            return new Vector3(b.x == 0f ? 0f : a.x / b.x, b.y == 0f ? 0f : a.y / b.y, b.z == 0f ? 0f : a.z / b.z);
         }
     }
 }
