@@ -68,8 +68,10 @@ public static class Scenes
         FlurryManager flurry = Obj("FlurryManager").AddComponent<FlurryManager>();
         Set(flurry, "_iosApiKey", "HOST_IOS_API_KEY");
         Set(flurry, "_androidApiKey", "HOST_ANDROID_API_KEY");
-        Obj("PhotonNetworkManager").AddComponent<PhotonNetworkManager>();
-        Obj("FPSManager").AddComponent<FPSManager>();
+        GameObject photon = Obj("PhotonNetworkManager");
+        photon.AddComponent<PhotonNetworkManager>();
+        // A child of a persistent manager, so it survives the scene loads with it.
+        Obj("FPSManager", photon.transform).AddComponent<FPSManager>();
 
         MakeCamera(new Vector3(0, 10, 0), new Vector3(90, -90, 0));
         RectTransform canvas = Canvas("Canvas");
