@@ -35,25 +35,18 @@ namespace Analytics
             }
         }
 
-        public LogLevel logLevel { get; private set; }
-        public bool sessionStarted { get; private set; }
-        public string userId { get; private set; }
-
         public void SetLogLevel(LogLevel level)
         {
-            logLevel = level;
             Debug.Log("Flurry: log level " + level);
         }
 
         public void StartSession(string iosApiKey, string androidApiKey)
         {
-            sessionStarted = true;
             Debug.Log("Flurry: session started");
         }
 
         public void LogUserID(string id)
         {
-            userId = id;
             Debug.Log("Flurry: user ID " + id);
         }
 

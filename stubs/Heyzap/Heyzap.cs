@@ -6,16 +6,12 @@ namespace Heyzap
 {
     public static class HeyzapAds
     {
-        public static string PublisherId { get; private set; }
-
         // Starting the SDK begins a fresh ad session: nothing shown, no video fetched.
         public static void Start(string publisherId, int options)
         {
-            PublisherId = publisherId;
             HZBannerAd.IsShowing = false;
             HZBannerAd.Position = null;
             HZInterstitialAd.ShowCount = 0;
-            HZInterstitialAd.LastShownTime = -1f;
             HZIncentivizedAd.Reset();
             Debug.Log("Heyzap: start " + publisherId);
         }
@@ -55,13 +51,10 @@ namespace Heyzap
     public static class HZInterstitialAd
     {
         public static int ShowCount { get; internal set; }
-        // Time.time of the last interstitial, -1 when none was shown.
-        public static float LastShownTime { get; internal set; } = -1f;
 
         public static void Show()
         {
             ShowCount++;
-            LastShownTime = Time.time;
             Debug.Log("Heyzap: interstitial shown (" + ShowCount + ")");
         }
     }
@@ -70,7 +63,7 @@ namespace Heyzap
     {
         public delegate void AdDisplayListener(string state, string tag);
 
-        public const string DefaultTag = "default";
+        const string DefaultTag = "default";
 
         static bool available;
         static AdDisplayListener listener;

@@ -92,7 +92,7 @@ public static class PhotonNetwork
         return true;
     }
 
-    public static bool LeaveRoom(bool becomeInactive = true)
+    public static bool LeaveRoom(bool becomeInactive)
     {
         if (room == null || connectionStateDetailed != ClientState.Joined)
         {
@@ -359,7 +359,7 @@ public static class PhotonNetwork
         foreach (PhotonView v in netObjects.ToArray().SelectMany(n => n.views))
         {
             PhotonStream stream = new PhotonStream(true, null);
-            if (v != null && v.isMine && Call(v, "OnPhotonSerializeView", new object[] { stream, new PhotonMessageInfo(time, player) }, false)
+            if (v != null && v.isMine && Call(v, "OnPhotonSerializeView", new object[] { stream, new PhotonMessageInfo(time) }, false)
                 && stream.data.Count > 0)
             {
                 Send(new JsonObject { ["op"] = "ser", ["view"] = v.viewID, ["data"] = EncodeAll(stream.data), ["time"] = time });
@@ -455,7 +455,7 @@ public static class PhotonNetwork
                 PhotonView view = FindView((int)msg["view"]);
                 if (view != null)
                 {
-                    PhotonMessageInfo info = new PhotonMessageInfo((double)msg["time"], FindPlayer(sender) ?? new PhotonPlayer(sender));
+                    PhotonMessageInfo info = new PhotonMessageInfo((double)msg["time"]);
                     Call(view, "OnPhotonSerializeView", new object[] { new PhotonStream(false, DecodeAll(msg["data"])), info }, false);
                 }
                 break;

@@ -105,7 +105,7 @@ public class PhotonStream
 }
 
 // timestamp: the sender's PhotonNetwork.time when it sent the message.
-public readonly record struct PhotonMessageInfo(double timestamp, PhotonPlayer sender);
+public readonly record struct PhotonMessageInfo(double timestamp);
 
 public class NetworkingPeer
 {

@@ -22,7 +22,7 @@ namespace SmartLocalization
 
     public class LanguageManager : MonoBehaviour
     {
-        public const string DefaultLanguage = "en";
+        const string DefaultLanguage = "en";
 
         static LanguageManager instance;
 
@@ -42,7 +42,6 @@ namespace SmartLocalization
             }
         }
 
-        public string currentLanguage { get; private set; }
         Dictionary<string, string> texts = new Dictionary<string, string>();
 
         static string LanguagesFolder()
@@ -105,7 +104,6 @@ namespace SmartLocalization
                     texts[line.Substring(0, equals).Trim()] = line.Substring(equals + 1).Trim();
                 }
             }
-            currentLanguage = languageCode;
             Debug.Log("LanguageManager: language " + languageCode);
         }
 

@@ -137,7 +137,7 @@ namespace UnityEngine
         }
 
         // Calls the method on every enabled behaviour of this active object that declares it.
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             if (IsNull(this) || !activeInHierarchy)
             {

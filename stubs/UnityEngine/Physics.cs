@@ -194,7 +194,7 @@ namespace UnityEngine
 
         // Nearest hit within maxDistance on the mask's layers (triggers too, not colliders the ray starts in).
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo,
-            float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+            float maxDistance, int layerMask = DefaultRaycastLayers)
         {
             hitInfo = new RaycastHit();
             Vector3 dir = direction.normalized;

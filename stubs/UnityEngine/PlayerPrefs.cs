@@ -14,7 +14,7 @@ namespace UnityEngine
 
         public static int GetInt(string key, int defaultValue = 0) => Values().GetValueOrDefault(key) is int value ? value : defaultValue;
 
-        public static string GetString(string key, string defaultValue = "") => Values().GetValueOrDefault(key) as string ?? defaultValue;
+        public static string GetString(string key, string defaultValue) => Values().GetValueOrDefault(key) as string ?? defaultValue;
 
         public static void SetInt(string key, int value) => Set(key, value);
 

@@ -35,7 +35,7 @@ namespace UnityEngine.SceneManagement
             Engine.QueueSceneOperation(index, true, mode);
         }
 
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
         {
             if (sceneBuildIndex < 0 || sceneBuildIndex >= Engine.SceneCount)
             {

@@ -58,7 +58,7 @@ namespace UnityEngine
         // Rotates by Euler angles in local space.
         public void Rotate(float xAngle, float yAngle, float zAngle) => localRotation *= Quaternion.Euler(xAngle, yAngle, zAngle);
 
-        public void SetParent(Transform parent, bool worldPositionStays = true)
+        public void SetParent(Transform parent, bool worldPositionStays)
         {
             if (parent == parentValue)
             {
