@@ -191,4 +191,68 @@ public class LevelTests : GameTest
         }, 12);
         Assert.True(gone > 0, "a shot vanished over the pit");
     }
+
+    [Fact]
+    public void Job10_PowerShotPassesThroughTankItDestroys()
+    {
+        Level(4, "OSXPlayer");
+        Run("key Horizontal 1", "wait 1.5", "key Horizontal 0");
+        BaseTank t = All<EnemyTank3>().Single();
+        Vector3 at = t.transform.position;
+        for (int i = 0; i < 360 && t; i++)
+        {
+            at = t.transform.position;
+            Vector3 aim = at + t.GetComponent<Rigidbody>().velocity * (Vector3.Distance(at, Hero.transform.position) / 12);
+            if (i % 30 == 0) Fire(aim.x, aim.z); else C.Step(Commands.FrameTime);
+        }
+        Assert.False(t, "power shot destroyed the tank");
+        BaseBullet s = HeroShots().OrderBy(b => Vector3.Distance(b.transform.position, at)).FirstOrDefault();
+        Assert.True(s && Vector3.Distance(s.transform.position, at) < 2, "and flies on");
+        Assert.True(s.GetComponent<Rigidbody>().velocity.z > 5);
+    }
+
+    [Fact]
+    public void Job11_EnemyTank3FiresFanAndHomingShotFollowsHero()
+    {
+        Level(3, "OSXPlayer");
+        BaseTank t3 = All<EnemyTank3>().Single();
+        Run("key Vertical -1", "wait 1.5", "key Vertical 0", "wait 1", "key Vertical 1");
+        Until(() => Hero.transform.position.x < 0.5f, 3);
+        Run("key Vertical 0");
+        Bullet[] shots = null;
+        Assert.True(Until(() => (shots = All<Bullet>().Where(b => Vector3.Distance(b.transform.position, t3.transform.position) < 2).ToArray()).Length == 3, 6), "fan through the open gate");
+        Run("wait 0.05");
+        float[] fan = shots.Select(b => b.GetComponent<Rigidbody>().velocity).Select(v => Mathf.Atan2(v.x, -v.z) * Mathf.Rad2Deg).OrderBy(a => a).ToArray();
+        Assert.InRange(fan[1] - fan[0], 4.5f, 5.5f);
+        Assert.InRange(fan[2] - fan[1], 4.5f, 5.5f);
+
+        Level(5, "OSXPlayer");
+        Run("key Vertical 1");
+        BulletTarget h = null;
+        Assert.True(Until(() => (h = All<BulletTarget>().FirstOrDefault()) != null, 6), "homing shot");
+        Func<Vector3> heading = () => { Vector3 p = h.transform.position; Run("wait 0.05"); Vector3 d = h.transform.position - p; d.y = 0; return d.normalized; };
+        Vector3 before = heading();
+        Run("key Vertical -1", "wait 1.2");
+        Vector3 to = Hero.transform.position - h.transform.position, after = heading();
+        to.y = 0;
+        Assert.True(Vector3.Dot(after, to.normalized) > 0.99f, "heads for the hero");
+        Assert.True(Vector3.Dot(after, before) < 0.99f, "turned");
+    }
+
+    [Fact]
+    public void Job13_BlockGoesThroughItsStagesUnderNormalShots()
+    {
+        Level(16, "OSXPlayer");
+        NewBreakingBlock block = All<NewBreakingBlock>().OrderBy(k => k.transform.position.x).First();
+        for (int i = 1; i <= 3; i++)
+        {
+            Fire(-6, 2);
+            Assert.True(Until(() => !block.transform.GetChild(i - 1).gameObject.activeSelf, 2), "hit " + i);
+            if (i < 3) Assert.True(block.transform.GetChild(i).gameObject.activeSelf);
+            Run("wait 0.5");
+        }
+        Assert.False(block.GetComponent<Collider>().enabled);
+        Run("wait 3");
+        Assert.False(block);
+    }
 }

@@ -131,6 +131,20 @@ public class MenuTests : GameTest
     }
 
     [Fact]
+    public void Job07_SelectLevelReloadsMapAndOpensCurrentLevel()
+    {
+        Level(2);
+        Run("click MenuInGame.ClickPause", "click MenuInGame.ClickMenu", "wait 0.5");
+        SelectLevel old = All<SelectLevel>().Single();
+        Run("click SelectLevel.ClickBack", "wait 0.5");
+        Assert.Contains("scenes: SelectWorld", Screen);
+        Assert.False(old);
+        Run("click SelectLevel.OpenLevel 2", "wait 0.5");
+        Assert.Contains("scenes: Desert2, MenuInGame", Screen);
+        Assert.Contains("NameLevel \"DESERT 2\"", Screen);
+    }
+
+    [Fact]
     public void Job08_SystemLanguageGivesLocalisedWorldName()
     {
         CultureInfo ui = CultureInfo.CurrentUICulture;
@@ -263,6 +277,15 @@ public class MenuTests : GameTest
         Run("wait 60");
         for (int i = 0; i < 3; i++) { Lose(); Run("click MenuInGame.ClickReplay", "wait 0.5"); }
         Assert.Equal(2, HZInterstitialAd.ShowCount);
+    }
+
+    [Fact]
+    public void Job17_TestSuiteAndPvpInterstitialOnEveryFourthResult()
+    {
+        Start();
+        Run("click AdsManager.TestSuite");
+        Assert.Contains("Heyzap: mediation test suite", Log.ToString());
+        foreach (int e in new[] { 0, 0, 0, 1, 1 }) { AdsManager.instance.PVPInterstitial(); Assert.Equal(e, HZInterstitialAd.ShowCount); }
     }
 
     [Fact]

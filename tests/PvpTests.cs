@@ -153,7 +153,7 @@ public class PvpTests : IDisposable
     }
 
     [Fact]
-    public void Job22_VersusBot_Job25_ServerStopsAnswering()
+    public void Job22_VersusBot_Job24_MenuAndConnection_Job25_ServerStopsAnswering()
     {
         StartA("Android");
         c.Run("click MainMenu.LoadPVPGame");
@@ -164,6 +164,16 @@ public class PvpTests : IDisposable
         Assert.True(At(Tank(true), -12) && At(bot, 12), c.Show());
         for (int i = 0; i < 3; i++) { bot.ExplosionDamage(1); c.Frame(); }
         Wait(() => !Obj.FindObjectOfType<BaseEnemyTankPVP>() && Menu.winMenu.activeInHierarchy, "bot destroyed: win menu");
+        c.Run("click InGameMenuPVP.Pause");
+        Assert.True(Active("PauseMenu"));
+        c.Run("click InGameMenuPVP.Pause");
+        Assert.False(Active("PauseMenu"));
+        c.Run("click InGameMenuPVP.Disconnect");
+        Assert.Equal(ClientState.PeerCreated, PhotonNetwork.connectionStateDetailed);
+        c.Run("click InGameMenuPVP.Reconnect");
+        Wait(() => PhotonNetwork.connected, "reconnected");
+        c.Run("click InGameMenuPVP.OpenStartMenu");
+        Assert.True(Active("StartPanel") && !Active("ControlPadTap"));
 
         server.Paused = true;
         var w = Stopwatch.StartNew();
