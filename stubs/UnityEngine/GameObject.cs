@@ -8,7 +8,6 @@ namespace UnityEngine
 {
     public enum SendMessageOptions
     {
-        RequireReceiver = 0,
         DontRequireReceiver = 1
     }
 
@@ -143,17 +142,12 @@ namespace UnityEngine
             {
                 return;
             }
-            bool received = false;
             foreach (MonoBehaviour behaviour in components.OfType<MonoBehaviour>().ToArray())
             {
                 if (!behaviour.destroyed && behaviour.enabled)
                 {
-                    received |= Engine.Send(behaviour, methodName, new[] { value });
+                    Engine.Send(behaviour, methodName, new[] { value });
                 }
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("SendMessage " + methodName + " has no receiver on " + name);
             }
         }
     }
