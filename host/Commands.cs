@@ -148,9 +148,6 @@ public class Commands
                 case "quit":
                     Quit = true;
                     break;
-                case "help":
-                    output.WriteLine(Help);
-                    break;
                 default:
                     output.WriteLine("unknown command: " + w[0] + "\n" + Help);
                     break;
@@ -177,7 +174,10 @@ public class Commands
 
     // ---- input ----
 
-    /// <summary>A button wired to Component.Method: the method runs on the active component of that type.</summary>
+    /// <summary>
+    /// A button wired to Component.Method: the method runs on the active component of that type, then
+    /// the rest of the button's click list; a disabled button on screen takes no click.
+    /// </summary>
     void Click(string target, string arg)
     {
         int dot = target.LastIndexOf('.');
@@ -203,9 +203,22 @@ public class Commands
             return;
         }
         object[] args = argc == 0 ? new object[0] : new[] { Convert(arg, method.GetParameters()[0].ParameterType) };
+        GameObject buttonObject = Find("Button " + target);
+        Button button = buttonObject ? buttonObject.GetComponent<Button>() : null;
+        if (button && !button.enabled)
+        {
+            // The engine's UI sends no click to a disabled Button.
+            output.WriteLine("click " + target + " refused: its button is disabled");
+            return;
+        }
         output.WriteLine("click " + target + (arg != null ? " " + arg : "") +
-            (Find("Button " + target) ? "" : "  (note: no button for it is on screen)"));
+            (buttonObject ? "" : "  (note: no button for it is on screen)"));
         method.Invoke(component, args);
+        if (button)
+        {
+            // The rest of the button's click list, as the scene wires it.
+            button.onClick.Invoke();
+        }
     }
 
     static Type FindType(string name)
@@ -364,7 +377,7 @@ public class Commands
         sb.Append("UI:\n");
         foreach (GameObject root in roots.Where(g => g.transform is RectTransform))
         {
-            Tree(sb, root, 1, false);
+            Tree(sb, root, 1);
         }
         List<string> field = new List<string>();
         List<string> others = new List<string>();
@@ -469,20 +482,20 @@ public class Commands
     }
 
     /// <summary>A UI object and its active children, one line each, with texts and states.</summary>
-    static void Tree(StringBuilder sb, GameObject go, int depth, bool all)
+    static void Tree(StringBuilder sb, GameObject go, int depth)
     {
-        if (!all && !go.activeInHierarchy)
+        if (!go.activeInHierarchy)
         {
             return;
         }
         sb.Append(new string(' ', 2 * depth) + Describe(go) + "\n");
-        if (go.GetComponent<LevelCell>() && !all)
+        if (go.GetComponent<LevelCell>())
         {
             return;
         }
         for (int i = 0; i < go.transform.childCount; i++)
         {
-            Tree(sb, go.transform.GetChild(i).gameObject, depth + 1, all);
+            Tree(sb, go.transform.GetChild(i).gameObject, depth + 1);
         }
     }
 

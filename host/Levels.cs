@@ -9,28 +9,7 @@
 // The field is x in -8..8 and z in -15..15 (the wide level: z in -29..29, the camera follows the
 // hero). The hero starts on the left facing right, the enemies on the right.
 //
-// Levels vary with n only (every world has the same twenty):
-//   hero weapon   (n-1) % 5:  OneBounce (1,6,11,16), Triple (2,7,..), Curve (3,8,..),
-//                             Power (4,9,..), MineCurve (5,10,..)
-//   enemies       1 + (n+1)/3 of them (at most 4), kinds in turn from (n-1) % 5:
-//                 EnemyTank1, EnemyTank, EnemyTank2, EnemyTank3, homing (EnemyTank1 firing BulletTarget)
-//                 so: 1: T1 | 2: T, T2 | 3: T2, T3 | 4: T3, homing | 5: homing, T1, T | 6: T1, T, T2 | ...
-//                 enemy health 1 (levels 1-10) or 2 (11-20); hero health 3 (x2 after the video)
-//   prop          (n-1) % 6:  0 plain (a middle wall; none on level 1, the tutorial)
-//                             1 two barrels by the enemies, close enough for one blast to set
-//                               off the other (Barrel + its Explosion)
-//                             2 gate: the hero starts penned behind a Gate; its ButtonForGates lies
-//                               in the pen (drive onto it or shoot it)
-//                             3 a row of seven NewBreakingBlocks (3 stages) across the field,
-//                               a gap at each end
-//                             4 a pit (DestroyCollider) behind a low curb in the middle: shots
-//                               that fly over the curb into it are removed
-//                             5 the wide field with CameraFollow on the camera rig
-//   so within levels 1-6 of any world: every enemy kind, every weapon, every prop.
-//   Level:    1      2        3       4       5          6
-//   weapon:   One    Triple   Curve   Power   MineCurve  One
-//   enemies:  T1     T,T2     T2,T3   T3,hom  hom,T1,T   T1,T,T2
-//   prop:     plain  barrels  gate    blocks  pit        follow
+// Levels vary with n only (every world has the same twenty): README's level table tells what each has.
 using System;
 using UnityEngine;
 using static Build;
@@ -76,7 +55,6 @@ public static class Levels
         GameObject heroBody = Prefabs.TankBody("HeroTank", null, heroPos, 90, "Hero", "Hero");
         HeroTank hero = Prefabs.Tank<HeroTank>(heroBody, Shot(Prefabs.BulletHero), 3, 0.5f, 5);
         Transform tower = Child(heroBody.transform, "Tower");
-        hero.isHero = true;
         hero.typeBullet = (HeroTank.TypeBullets)new[] { 0, 1, 2, 4, 3 }[(n - 1) % 5];
         hero.bulletPrefabTriple = Shot(Prefabs.BulletHero);
         hero.bulletPrefabCurve = Shot(Prefabs.BulletCurve);
@@ -224,20 +202,19 @@ public static class Levels
 
     /// <summary>
     /// The PvP battle: GameManagerPVP with two spawn points, the FollowCamera the spawn point hands the
-    /// local tank to, and a walled field with two obstacles. The field is centred on x = 22.8:
-    /// FollowCamera's inverted view (the second player's) puts the camera at x = 22.8 - target.x
-    /// looking towards +x, so its view centre is 45.6 - target.x, which frames the field only when
-    /// the field lies around x = 22.8. Its bounds are wide enough never to clamp.
+    /// local tank to, and a walled field centred on x = 0 with two obstacles. FollowCamera clamps the
+    /// camera's x into [bBottom - 5, bTop + 5]: these bounds hold it at 22.8, looking towards -x at the
+    /// field's centre, and the inverted view (the second player's) mirrors it to -22.8, looking
+    /// towards +x at the same centre. Both views fit the field in x; z follows the tank.
     /// </summary>
     public static void PvP()
     {
-        const float cx = 22.8f;
-        GameObject cam = Scenes.MakeCamera(new Vector3(cx + 22.8f, 50.8f, 0), new Vector3(66, -90, 0)).gameObject;
+        GameObject cam = Scenes.MakeCamera(new Vector3(22.8f, 50.8f, 0), new Vector3(66, -90, 0)).gameObject;
         FollowCamera follow = cam.AddComponent<FollowCamera>();
         follow.bLeft = -15;
         follow.bRight = 15;
-        follow.bTop = 100;
-        follow.bBottom = -100;
+        follow.bTop = 17.8f;
+        follow.bBottom = 27.8f;
 
         GameManagerPVP gm = Obj("GameManagerPVP").AddComponent<GameManagerPVP>();
         gm.playerPrefab = Prefabs.PlayerTank;
@@ -250,17 +227,17 @@ public static class Levels
         gm.explode = Prefabs.Explode;
         gm.spawnPoints = new[]
         {
-            Obj("SpawnPoint0", null, new Vector3(cx, 0, -12)).AddComponent<SpawnPointPVP>(),
-            Obj("SpawnPoint1", null, new Vector3(cx, 0, 12)).AddComponent<SpawnPointPVP>()
+            Obj("SpawnPoint0", null, new Vector3(0, 0, -12)).AddComponent<SpawnPointPVP>(),
+            Obj("SpawnPoint1", null, new Vector3(0, 0, 12)).AddComponent<SpawnPointPVP>()
         };
 
-        GameObject ground = Box("Ground", null, new Vector3(cx, -0.5f, 0), new Vector3(2 * HalfX + 2, 1, 32), "Ground");
+        GameObject ground = Box("Ground", null, new Vector3(0, -0.5f, 0), new Vector3(2 * HalfX + 2, 1, 32), "Ground");
         ground.layer = Layer("Ground");
-        Wall(cx - HalfX - 0.5f, cx + HalfX + 0.5f, -16, -15, 2);
-        Wall(cx - HalfX - 0.5f, cx + HalfX + 0.5f, 15, 16, 2);
-        Wall(cx - HalfX - 1, cx - HalfX, -15, 15, 2);
-        Wall(cx + HalfX, cx + HalfX + 1, -15, 15, 2);
-        Wall(cx - 4, cx - 1, -5.5f, -4.5f, 2);
-        Wall(cx + 1, cx + 4, 4.5f, 5.5f, 2);
+        Wall(-HalfX - 0.5f, HalfX + 0.5f, -16, -15, 2);
+        Wall(-HalfX - 0.5f, HalfX + 0.5f, 15, 16, 2);
+        Wall(-HalfX - 1, -HalfX, -15, 15, 2);
+        Wall(HalfX, HalfX + 1, -15, 15, 2);
+        Wall(-4, -1, -5.5f, -4.5f, 2);
+        Wall(1, 4, 4.5f, 5.5f, 2);
     }
 }

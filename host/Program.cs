@@ -1,6 +1,6 @@
 // Plays the engine player's part: starts the game at Splash, runs the frame loop in real time at 60
 // frames a second and reads typed commands from standard input on a background thread.
-//   dotnet run --project host [-- --desktop] [-- --platform RuntimePlatformName]
+//   dotnet run --project host [-- --desktop]
 // --desktop plays with keyboard axes and mouse clicks (platform OSXPlayer: OthersManager.IsTouchControl
 // treats every platform but WindowsEditor, OSXEditor and OSXPlayer as touch); the default is Android.
 using System;
@@ -12,18 +12,7 @@ public static class Program
 {
     public static void Main(string[] args)
     {
-        string platform = null;
-        for (int i = 0; i < args.Length; i++)
-        {
-            if (args[i] == "--desktop")
-            {
-                platform = "OSXPlayer";
-            }
-            else if (args[i] == "--platform" && i + 1 < args.Length)
-            {
-                platform = args[++i];
-            }
-        }
+        string platform = Array.IndexOf(args, "--desktop") >= 0 ? "OSXPlayer" : null;
 
         BlockingCollection<string> lines = new BlockingCollection<string>();
         Thread reader = new Thread(() =>

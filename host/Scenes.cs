@@ -12,16 +12,9 @@ public static class Scenes
     /// <summary>The five world names LevelProgressManager.GetWorldName gives.</summary>
     public static readonly string[] Worlds = { "Desert", "Lava", "Snow", "Factory", "Grass" };
 
-    static bool registered;
-
-    /// <summary>Registers every scene once per process; Splash is build index 0.</summary>
+    /// <summary>Registers every scene (again on a restart, in the same order); Splash is build index 0.</summary>
     public static void Register()
     {
-        if (registered)
-        {
-            return;
-        }
-        registered = true;
         Engine.RegisterScene("Splash", Splash);
         Engine.RegisterScene("MainMenu", MainMenu);
         Engine.RegisterScene("Settings", Settings);
@@ -55,7 +48,6 @@ public static class Scenes
         GameObject sm = Obj("SoundManager");
         SoundManager sound = sm.AddComponent<SoundManager>();
         sound.bgMusicSource = Obj("Music", sm.transform).AddComponent<AudioSource>();
-        sound.bgMusicSource.loop = true;
         sound.soundSource = Obj("Sound", sm.transform).AddComponent<AudioSource>();
         sound.menusBackgroundMusic = Clip("MenuMusic");
         sound.gameBackgroundMusic = Clip("GameMusic");
@@ -65,9 +57,7 @@ public static class Scenes
         Obj("OthersManager").AddComponent<OthersManager>();
         Obj("LevelProgressManager").AddComponent<LevelProgressManager>();
         Obj("AdsManager").AddComponent<AdsManager>();
-        FlurryManager flurry = Obj("FlurryManager").AddComponent<FlurryManager>();
-        Set(flurry, "_iosApiKey", "HOST_IOS_API_KEY");
-        Set(flurry, "_androidApiKey", "HOST_ANDROID_API_KEY");
+        Obj("FlurryManager").AddComponent<FlurryManager>();
         GameObject photon = Obj("PhotonNetworkManager");
         photon.AddComponent<PhotonNetworkManager>();
         // A child of a persistent manager, so it survives the scene loads with it.
@@ -324,6 +314,9 @@ public static class Scenes
 
         m.startPanel = Panel("StartPanel", canvas, false);
         Buttons(m.startPanel.transform, "InGameMenuPVP", "StartGame", "ExitToMainMenu");
+        // The start button's click list also hides the start panel.
+        Button start = Child(m.startPanel.transform, "Button InGameMenuPVP.StartGame").gameObject.AddComponent<Button>();
+        start.onClick.AddListener(() => m.startPanel.SetActive(false));
         m.pauseMenu = Panel("PauseMenu", canvas, false);
         Buttons(m.pauseMenu.transform, "InGameMenuPVP", "Pause", "ExitToMainMenu", "OpenPromoApp", "OpenPromoApp2");
         m.winMenu = Panel("WinMenu", canvas, false);

@@ -155,7 +155,7 @@ public class HeroTankPVP : BaseTankPVP {
 
                 //выстрел мышкой
                 if (Input.GetMouseButtonDown(0)) {
-                    CalculateAngleTower(Input.mousePosition, true, true);
+                    CalculateAngleTower(Input.mousePosition, false, true);
                 }
             }
 

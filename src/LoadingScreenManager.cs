@@ -1,6 +1,7 @@
 /*
  * Changes screens. LoadScene opens one scene in place of the open ones; LoadScenes opens a level
  * with its in-game menu added in the same frame, so that GameManager.Awake finds MenuInGame.
+ * fadeColor is not drawn here: there is no loading screen to fade.
  */
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -345,7 +345,7 @@ public class MenuInGame : MonoBehaviour
                 star3.SetActive(true);
             }
             
-            if(LevelProgressManager.instance) LevelProgressManager.instance.CompleteCurrentLevel(heroTank.countHealth);
+            if(LevelProgressManager.instance) LevelProgressManager.instance.CompleteCurrentLevel(Mathf.Min(heroTank.countHealth, 3));
             
             if (LevelProgressManager.instance)
             {

@@ -41,12 +41,12 @@ public class SoundManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Restarts only when a different clip is loaded, so returning to a menu while menu music
-    /// already plays does not cut it off. Unlike game music, this ignores info.isMusic.
+    /// Restarts only when a different clip is loaded or nothing plays, so returning to a menu while
+    /// menu music already plays does not cut it off. Unlike game music, this ignores info.isMusic.
     /// </summary>
     public void PlayMenusBackgroundMusic()
     {
-        if (bgMusicSource.clip != menusBackgroundMusic)
+        if (bgMusicSource.clip != menusBackgroundMusic || !bgMusicSource.isPlaying)
         {
             StopBackgroundMusic();
             bgMusicSource.clip = menusBackgroundMusic;

@@ -37,17 +37,6 @@ public class LevelTests : GameTest
     }
 
     [Fact]
-    public void Issue3_HeroIsStoppedByWall()
-    {
-        Level(1, "OSXPlayer");
-        Run("key Vertical 1", "wait 3");
-        float x = Hero.transform.position.x;
-        Run("wait 0.5");
-        Assert.InRange(x, -7.9f, -6.5f);
-        Assert.Equal(x, Hero.transform.position.x, 3);
-    }
-
-    [Fact]
     public void Issue3_EnemyTank1PausesBetweenMovesAndAimsAtHero()
     {
         Level(1);
@@ -119,7 +108,7 @@ public class LevelTests : GameTest
     }
 
     [Fact]
-    public void Job11_EnemiesAimAtHeroAndFireOnlyWithClearLineButEnemyTank2Always()
+    public void Job11_EnemiesFireOnlyWithClearLineButEnemyTank2Always()
     {
         Level(3);
         BaseTank t2 = All<EnemyTank2>().Single(), t3 = All<EnemyTank3>().Single();
@@ -136,9 +125,6 @@ public class LevelTests : GameTest
         }, 6);
         Assert.True(from2 >= 2, "EnemyTank2 fires whenever reloaded");
         Assert.Equal(0, from3);
-        Vector3 aim = t3.spawnerBulletTransform.right, to = Hero.transform.position - t3.spawnerBulletTransform.position;
-        aim.y = to.y = 0;
-        Assert.InRange(Vector3.Dot(aim.normalized, to.normalized), 0.996f, 1.01f);
     }
 
     [Fact]

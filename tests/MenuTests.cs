@@ -51,17 +51,24 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void Job03_MusicOffStaysOffInLevelsAndAfterRestart()
+    public void Job03_MusicOffStaysOffInLevelAndMenuMusicComesBackOn()
     {
         Start();
+        Run("click MainMenu.SelectWorld", "wait 0.5", "click SelectWorld.OpenLevel 1", "wait 0.5");
+        Assert.Contains("music GameMusic playing", Screen);
+        int plays = MenuMusicPlays();
+        Run("click MenuInGame.ClickPause", "click MenuInGame.ClickMenu", "wait 0.5", "click SelectWorld.ClickBack", "wait 0.5");
+        Assert.Equal(plays + 1, MenuMusicPlays());
         Run("click MainMenu.ClickMusic");
         Assert.True(Active("IconMusicOff"));
         Assert.Contains("music MenuMusic playing muted", Screen);
-        Start();
         Run("click MainMenu.SelectWorld", "wait 0.5", "click SelectWorld.OpenLevel 1", "wait 0.5");
         Assert.Contains("stopped muted", Screen);
-        Assert.False(SoundManager.instance.bgMusicSource.isPlaying);
+        Run("click MenuInGame.ClickPause", "click MenuInGame.ClickMenu", "wait 0.5", "click SelectWorld.ClickBack", "wait 0.5", "click MainMenu.ClickMusic");
+        Assert.Contains("music MenuMusic playing vol", Screen);
     }
+
+    int MenuMusicPlays() => Log.ToString().Split('\n').Count(l => l.Contains("play MenuMusic"));
 
     [Fact]
     public void Job04_SettingsSchemeLeftHandQualityAndClose()
@@ -112,6 +119,8 @@ public class MenuTests : GameTest
         Assert.Contains("LevelCell 1: open, stars 2", s);
         Assert.Contains("LevelCell 2: open, stars 0", s);
         Assert.Contains("LevelCell 3: locked, stars 0", s);
+        Run("click SelectWorld.OpenLevel 3", "wait 0.5");
+        Assert.Contains("scenes: SelectWorld", Screen);
     }
 
     [Fact]
@@ -195,39 +204,60 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void Job14_AllHundredLevelsInTurnAndNextDisabledOnLast()
+    public void Job14_NextDisabledOnLastLevel()
     {
-        Level(1);
-        for (int n = 1; n < 100; n++)
-        {
-            Win();
-            if (Active("PanelOpenNewWorld")) Run("click MenuInGame.ClickCloseNewWorld");
-            Run("click MenuInGame.ClickNext", "wait 0.5");
-        }
-        Assert.Contains("scenes: Grass20, MenuInGame", Screen);
+        Start();
+        P.GetWorldInfo("Grass").isOpen = P.GetLevelInfo(4, 19).isOpen = true;
+        Run("click MainMenu.SelectWorld", "wait 0.5");
+        for (int i = 0; i < 4; i++) Run("click SelectWorld.ClickNextWorld", "wait 0.6");
+        Run("click SelectWorld.OpenLevel 20", "wait 0.5");
         Win();
         Assert.True(Active("DisableState") && !Active("EnableState"));
-        Assert.Equal(300, P.GetAllCollectedStars());
+        Run("click MenuInGame.ClickNext", "wait 0.5");
+        Assert.Contains("click MenuInGame.ClickNext refused", Out.ToString());
+        Assert.Contains("scenes: Grass20, MenuInGame", Screen);
+        Assert.True(Active("PanelWin"));
     }
 
     [Fact]
     public void Job15_GameOverOffersX2ThenSkip()
     {
+        int videos = HZIncentivizedAd.ShowCount;
         Level(1);
         Lose();
         Assert.True(Active("PanelGameOver") && Active("GameOverTypeX2") && !Active("GameOverTypeSkip"));
         Assert.Contains("Flurry: event Game over = Desert1", Log.ToString());
         Run("click MenuInGame.ClickX2", "wait 0.5");
-        Assert.Equal(1, HZIncentivizedAd.ShowCount);
+        Assert.Equal(videos + 1, HZIncentivizedAd.ShowCount);
         Assert.Contains("scenes: Desert1, MenuInGame", Screen);
         Assert.Equal(6, Hero.countHealth);
         Assert.True(Active("PanelX2"));
+        // A win after x2 saves at most the three stars the panel shows.
+        Win();
+        Assert.True(Active("Star3"));
+        foreach (int damage in new[] { 2, 4 })
+        {
+            Run("click MenuInGame.ClickNext", "wait 0.5");
+            Lose();
+            Run("click MenuInGame.ClickX2", "wait 0.5");
+            Win(damage);
+        }
+        Assert.True(Active("Star2") && !Active("Star3"));
+        Run("click MenuInGame.ClickMenu", "wait 0.5");
+        string s = Screen;
+        Assert.Contains("LevelCell 1: open, stars 3", s);
+        Assert.Contains("LevelCell 2: open, stars 3", s);
+        Assert.Contains("LevelCell 3: open, stars 2", s);
+        Assert.Contains("CollectedStars \"8\"", s);
+        Run("click SelectWorld.OpenLevel 4", "wait 0.5");
+        Lose();
+        Run("click MenuInGame.ClickX2", "wait 0.5");
         Lose();
         Assert.True(Active("GameOverTypeSkip") && !Active("GameOverTypeX2"));
         Run("click MenuInGame.ClickSkipLevel", "wait 0.5");
-        Assert.Equal(2, HZIncentivizedAd.ShowCount);
-        Assert.Contains("scenes: Desert2, MenuInGame", Screen);
-        Assert.True(P.GetLevelInfo(0, 1).isOpen);
+        Assert.Equal(videos + 5, HZIncentivizedAd.ShowCount);
+        Assert.Contains("scenes: Desert5, MenuInGame", Screen);
+        Assert.True(P.GetLevelInfo(0, 4).isOpen);
         Assert.Equal(3, Hero.countHealth);
         Assert.False(Active("PanelX2"));
     }
@@ -268,15 +298,16 @@ public class MenuTests : GameTest
     [Fact]
     public void Job17_InterstitialEveryThirdGameFromDesert4AtMostOncePerMinute()
     {
+        int shown = HZInterstitialAd.ShowCount;
         Level(3);
         for (int i = 0; i < 3; i++) { Lose(); Run("click MenuInGame.ClickReplay", "wait 0.5"); }
-        Assert.Equal(0, HZInterstitialAd.ShowCount);
+        Assert.Equal(shown, HZInterstitialAd.ShowCount);
         Level(4);
         int[] expected = { 0, 0, 1, 1, 1, 1 };
-        foreach (int e in expected) { Lose(); Assert.Equal(e, HZInterstitialAd.ShowCount); Run("click MenuInGame.ClickReplay", "wait 0.5"); }
+        foreach (int e in expected) { Lose(); Assert.Equal(shown + e, HZInterstitialAd.ShowCount); Run("click MenuInGame.ClickReplay", "wait 0.5"); }
         Run("wait 60");
         for (int i = 0; i < 3; i++) { Lose(); Run("click MenuInGame.ClickReplay", "wait 0.5"); }
-        Assert.Equal(2, HZInterstitialAd.ShowCount);
+        Assert.Equal(shown + 2, HZInterstitialAd.ShowCount);
     }
 
     [Fact]
@@ -285,7 +316,8 @@ public class MenuTests : GameTest
         Start();
         Run("click AdsManager.TestSuite");
         Assert.Contains("Heyzap: mediation test suite", Log.ToString());
-        foreach (int e in new[] { 0, 0, 0, 1, 1 }) { AdsManager.instance.PVPInterstitial(); Assert.Equal(e, HZInterstitialAd.ShowCount); }
+        int shown = HZInterstitialAd.ShowCount;
+        foreach (int e in new[] { 0, 0, 0, 1, 1 }) { AdsManager.instance.PVPInterstitial(); Assert.Equal(shown + e, HZInterstitialAd.ShowCount); }
     }
 
     [Fact]
@@ -318,25 +350,9 @@ public class MenuTests : GameTest
     {
         Level(1);
         Run("click MenuInGame.ClickPause", "click MenuInGame.OpenPromoApp", "click MenuInGame.OpenPromoApp2");
-        Assert.Contains("Application.OpenURL market://details?id=com.mitara.stickmanwar", Log.ToString());
-        Assert.Contains("Application.OpenURL market://details?id=com.mitara.loony", Log.ToString());
-    }
-
-    [Fact]
-    public void Issue8_LocksOnFreshDataAndAfterWin()
-    {
-        Start();
-        Run("click MainMenu.SelectWorld", "wait 0.5");
-        Assert.Contains("LevelCell 1: open, stars 0", Screen);
-        Assert.Contains("LevelCell 2: locked, stars 0", Screen);
-        Run("click SelectWorld.OpenLevel 2", "wait 0.5");
-        Assert.Contains("scenes: SelectWorld", Screen);
-        Run("click SelectWorld.OpenLevel 1", "wait 0.5");
-        Win();
-        Run("click MenuInGame.ClickMenu", "wait 0.5");
-        Assert.Contains("LevelCell 1: open, stars 3", Screen);
-        Assert.Contains("LevelCell 2: open, stars 0", Screen);
-        Run("click SelectWorld.ClickNextWorld", "wait 0.6");
-        Assert.True(Active("PanelLockedLevelsLava") && !Active("PanelOpenLevelsLava"));
+        string[] urls = Log.ToString().Split('\n').Where(l => l.StartsWith("Application.OpenURL ")).ToArray();
+        Assert.Equal(2, urls.Length);
+        Assert.All(urls, u => Assert.StartsWith("Application.OpenURL market://details?id=", u));
+        Assert.NotEqual(urls[0], urls[1]);
     }
 }

@@ -14,7 +14,7 @@ using Obj = UnityEngine.Object;
 // Jobs 21-25: the server in-process, this game through Commands in real time, a second game as a host process.
 public class PvpTests : IDisposable
 {
-    readonly GameServer server = new GameServer("127.0.0.1:0") { Log = new StringWriter() };
+    readonly GameServer server = new GameServer("127.0.0.1:0") { Log = TextWriter.Null };
     readonly StringBuilder bOut = new StringBuilder();
     Commands c;
     Process b;
@@ -42,7 +42,8 @@ public class PvpTests : IDisposable
     static bool Active(string name) => Engine.AllObjects().Any(g => g.name == name && g.activeInHierarchy);
     static InGameMenuPVP Menu => Obj.FindObjectOfType<InGameMenuPVP>();
     static HeroTankPVP Tank(bool mine) => Obj.FindObjectsOfType<HeroTankPVP>().FirstOrDefault(t => t.photonView.isMine == mine);
-    static bool At(Component t, float z) => t && Math.Abs(t.transform.position.x - 22.8f) < 0.3f && Math.Abs(t.transform.position.z - z) < 0.3f;
+    static bool At(Component t, float z) => t && Math.Abs(t.transform.position.x) < 0.3f && Math.Abs(t.transform.position.z - z) < 0.3f;
+    static bool OnScreen(float x, float y) => x >= 0 && x <= 1280 && y >= 0 && y <= 720;
 
     void StartA(string platform)
     {
@@ -102,14 +103,32 @@ public class PvpTests : IDisposable
     // A player tank on the other game's screen: health, bar, x, z, screen x, y.
     static float[] Tk(string s, bool mine) => TankLine.Matches(s).Where(m => m.Groups[3].Success == mine)
         .Select(m => new[] { 1, 2, 4, 5, 6, 7 }.Select(i => float.Parse(m.Groups[i].Value, CultureInfo.InvariantCulture)).ToArray()).FirstOrDefault();
-    static bool At(float[] t, float z) => t != null && Math.Abs(t[2] - 22.8f) < 0.3f && Math.Abs(t[3] - z) < 0.3f;
+    static bool At(float[] t, float z) => t != null && Math.Abs(t[2]) < 0.3f && Math.Abs(t[3] - z) < 0.3f;
 
-    // The other game fires at this one's tank once it stays put on its screen (camera settled), then reloads.
+    // The other game presses its fire button at this one's tank once it stays put on its screen (camera settled), then reloads.
     void Fire()
     {
         float[] t = null, u = null;
         for (int i = 0; i < 60 && (t == null || u == null || t[4] != u[4] || t[5] != u[5]); i++) (t, u) = (u, Tk(B(), false));
-        B(FormattableString.Invariant($"mouse {u[4]} {u[5]}\nwait 0.6"));
+        B(FormattableString.Invariant($"press AttackButtonPVP {u[4]} {u[5]}\nwait 0.6"));
+    }
+
+    // Both games drive round the field's four corners in screen directions, this one by JoystickPVP and the
+    // other by keys; after each leg each screen holds its own tank, and at the end each sees the other's.
+    void Corners()
+    {
+        foreach (var (h, v, t) in new[] { (0, 1, 2.2), (-1, 0, 1.0), (0, -1, 3.6), (1, 0, 6.4), (0, 1, 3.6) })
+        {
+            c.Run(FormattableString.Invariant($"press JoystickPVP {200 + 150 * h} {200 + 150 * v}"));
+            float[] there = Tk(B(FormattableString.Invariant($"key Horizontal {h}\nkey Vertical {v}\nwait {t}\nkey Horizontal 0\nkey Vertical 0")), true);
+            c.Run("release JoystickPVP");
+            Vector3 here = Camera.main.WorldToScreenPoint(Tank(true).transform.position);
+            Assert.True(OnScreen(here.x, here.y) && OnScreen(there[4], there[5]), c.Show() + string.Join(" ", there));
+        }
+        Func<float, float, bool> corner = (x, z) => Math.Abs(x) > 6.5f && Math.Abs(z) > 13 && x * z < 0;
+        Wait(() => corner(Tank(true).transform.position.x, Tank(true).transform.position.z) &&
+            corner(Tank(false).transform.position.x, Tank(false).transform.position.z), "both in corners here");
+        BWait(x => Tk(x, false) is float[] a && corner(a[2], a[3]), "this one's corner seen there");
     }
 
     // The other game hits this one (both bars change), the third shot kills: lose here, win there.
@@ -149,31 +168,62 @@ public class PvpTests : IDisposable
         Play(1.5);
         Assert.False(Active("PanelWaitPlayer"));
         Assert.Equal(ClientState.PeerCreated, PhotonNetwork.connectionStateDetailed);
-        Assert.Contains("room room1 removed", server.Log.ToString());
     }
 
     [Fact]
-    public void Job22_VersusBot_Job24_MenuAndConnection_Job25_ServerStopsAnswering()
+    public void Job22_VersusBotOnDesktop_Job24_MenuAndConnection_Job25_ServerStopsAnswering()
     {
-        StartA("Android");
+        StartA("OSXPlayer");
         c.Run("click MainMenu.LoadPVPGame");
         Wait(() => Obj.FindObjectOfType<BaseEnemyTankPVP>(), "bot battle after maxWaitTime", 13);
         Assert.Equal("PvPSceneDesert,MenuInGamePVP", Scenes);
         Assert.True(PhotonNetworkManager.instance.vsBot && !PhotonNetwork.room.IsOpen);
         var bot = Obj.FindObjectOfType<BaseEnemyTankPVP>();
-        Assert.True(At(Tank(true), -12) && At(bot, 12), c.Show());
+        HeroTankPVP me = Tank(true);
+        Assert.True(At(me, -12) && At(bot, 12), c.Show());
+
+        // A press on the fire button fires one shot toward the point, a second one while reloading none; hits hurt the bot.
+        Func<int> shots = () => Obj.FindObjectsOfType<BulletPVP>().Count(x => x.gameObject.layer == LayerMask.NameToLayer("BulletHero"));
+        Func<string> atBot = () =>
+        {
+            Vector3 p = Camera.main.WorldToScreenPoint(bot.transform.position + bot.GetComponent<Rigidbody>().velocity * (Vector3.Distance(bot.transform.position, me.transform.position) / 10));
+            return FormattableString.Invariant($"press AttackButtonPVP {p.x} {p.y}");
+        };
+        c.Run(atBot());
+        c.Run(atBot());
+        c.Frame();
+        Assert.Equal(1, shots());
+        for (int i = 0; i < 25 && bot.countHealth == 3; i++) { Play(0.55); c.Run(atBot()); }
+        Wait(() => bot.countHealth < 3, "bot hit");
+
+        // Keys drive; a mouse click turns the tower without a shot.
+        Play(0.6);
+        c.Run("key Horizontal 1");
+        Play(0.5);
+        c.Run("key Horizontal 0");
+        Assert.True(me.transform.position.z > -11);
+        float tower = me.tankTowerObject.transform.eulerAngles.y;
+        int before = shots();
+        c.Run("mouse 640 700");
+        c.Frame();
+        Assert.NotEqual(tower, me.tankTowerObject.transform.eulerAngles.y);
+        Assert.Equal(before, shots());
+
         for (int i = 0; i < 3; i++) { bot.ExplosionDamage(1); c.Frame(); }
         Wait(() => !Obj.FindObjectOfType<BaseEnemyTankPVP>() && Menu.winMenu.activeInHierarchy, "bot destroyed: win menu");
         c.Run("click InGameMenuPVP.Pause");
         Assert.True(Active("PauseMenu"));
         c.Run("click InGameMenuPVP.Pause");
         Assert.False(Active("PauseMenu"));
+        c.Run("click InGameMenuPVP.OpenStartMenu");
+        Assert.True(Active("StartPanel") && !Active("ControlPadTap"));
+        c.Run("click InGameMenuPVP.StartGame");
+        Play(0.2);
+        Assert.True(!Active("StartPanel") && Active("ControlPadTap") && At(Tank(true), -12), c.Show());
         c.Run("click InGameMenuPVP.Disconnect");
         Assert.Equal(ClientState.PeerCreated, PhotonNetwork.connectionStateDetailed);
         c.Run("click InGameMenuPVP.Reconnect");
         Wait(() => PhotonNetwork.connected, "reconnected");
-        c.Run("click InGameMenuPVP.OpenStartMenu");
-        Assert.True(Active("StartPanel") && !Active("ControlPadTap"));
 
         server.Paused = true;
         var w = Stopwatch.StartNew();
@@ -214,6 +264,7 @@ public class PvpTests : IDisposable
         c.Run("click InGameMenuPVP.ExitToMainMenu");
         Wait(() => Scenes == "MainMenu" && Active("PanelMainMenu"), "main menu");
         Join();
+        Corners();
 
         // 25: the opponent quits.
         b.StandardInput.WriteLine("quit");

@@ -6,13 +6,8 @@ namespace Heyzap
 {
     public static class HeyzapAds
     {
-        // Starting the SDK begins a fresh ad session: nothing shown, no video fetched.
         public static void Start(string publisherId, int options)
         {
-            HZBannerAd.IsShowing = false;
-            HZBannerAd.Position = null;
-            HZInterstitialAd.ShowCount = 0;
-            HZIncentivizedAd.Reset();
             Debug.Log("Heyzap: start " + publisherId);
         }
 
@@ -31,8 +26,8 @@ namespace Heyzap
 
     public static class HZBannerAd
     {
-        public static bool IsShowing { get; internal set; }
-        public static string Position { get; internal set; }
+        public static bool IsShowing { get; private set; }
+        public static string Position { get; private set; }
 
         public static void ShowWithOptions(HZBannerShowOptions options)
         {
@@ -50,7 +45,7 @@ namespace Heyzap
 
     public static class HZInterstitialAd
     {
-        public static int ShowCount { get; internal set; }
+        public static int ShowCount { get; private set; }
 
         public static void Show()
         {
@@ -69,12 +64,6 @@ namespace Heyzap
         static AdDisplayListener listener;
 
         public static int ShowCount { get; private set; }
-
-        internal static void Reset()
-        {
-            available = false;
-            ShowCount = 0;
-        }
 
         public static void Fetch()
         {

@@ -388,10 +388,6 @@ public static class PhotonNetwork
             case "joinFailed":
                 ToLobby("OnPhotonRandomJoinFailed");
                 break;
-            case "createFailed":
-                connectionStateDetailed = ClientState.JoinedLobby;
-                Debug.LogWarning("Photon: CreateRoom failed, the name is taken");
-                break;
             case "joined":
                 room = new Room { name = (string)msg["room"], MaxPlayers = (int)msg["max"], isOpen = (bool)msg["open"] };
                 player.ID = (int)msg["actor"];

@@ -23,11 +23,6 @@ public class PhotonPlayer
     {
         ID = id;
     }
-
-    public override string ToString()
-    {
-        return "#" + ID + " '" + NickName + "'";
-    }
 }
 
 public class Room

@@ -185,12 +185,6 @@ public class GameServer
                 {
                     name = "room" + nextRoom++;
                 }
-                if (rooms.Exists(r => r.name == name))
-                {
-                    Print("client " + c.id + " create failed: " + name + " exists");
-                    Send(c, new JsonObject { ["op"] = "createFailed" });
-                    break;
-                }
                 Room room = new Room { name = name, maxPlayers = (int)msg["max"], version = (string)msg["version"] };
                 rooms.Add(room);
                 Print("room " + name + " created (max " + room.maxPlayers + ", version " + room.version + ")");

@@ -12,7 +12,6 @@ namespace UnityEngine
 
         public AudioClip clip;
         public float volume = 1f;
-        public bool loop;
 
         public bool isPlaying { get; private set; }
 

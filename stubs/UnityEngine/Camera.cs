@@ -1,4 +1,4 @@
-// Part of the Unity engine stand-in: the screen (TANKS_SCREEN "WIDTHxHEIGHT", default 1280x720) and cameras.
+// Part of the Unity engine stand-in: the screen (1280x720, the size the host's canvases are laid out for) and cameras.
 using System;
 using System.Linq;
 
@@ -6,21 +6,8 @@ namespace UnityEngine
 {
     public static class Screen
     {
-        // Read at each access, so a new setting applies from the next call on.
-        public static int width => Size().Item1;
-        public static int height => Size().Item2;
-
-        static (int, int) Size()
-        {
-            string[] parts = (Environment.GetEnvironmentVariable("TANKS_SCREEN") ?? "").ToLowerInvariant().Split('x');
-            int w, h;
-            if (parts.Length == 2 && int.TryParse(parts[0].Trim(), out w) && int.TryParse(parts[1].Trim(), out h)
-                && w > 0 && h > 0)
-            {
-                return (w, h);
-            }
-            return (1280, 720);
-        }
+        public static int width => 1280;
+        public static int height => 720;
     }
 
     public class Camera : Behaviour

@@ -41,8 +41,6 @@ namespace UnityEngine
 
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
 
-        public override string ToString() => name + " (" + GetType().FullName + ")";
-
         internal static bool IsNull(Object obj) => (object)obj == null || obj.destroyed;
 
         public static void Destroy(Object obj, float t = 0f)

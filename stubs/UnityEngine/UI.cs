@@ -123,6 +123,7 @@ namespace UnityEngine.UI
 
     public class Button : Selectable
     {
+        public UnityEvent onClick = new UnityEvent();
     }
 
     // Changes of isOn invoke onValueChanged with the new value.
