@@ -183,7 +183,7 @@ public class PvpTests : IDisposable
         Assert.True(At(me, -12) && At(bot, 12), c.Show());
 
         // A press on the fire button fires one shot toward the point, a second one while reloading none; hits hurt the bot.
-        Func<int> shots = () => Obj.FindObjectsOfType<BulletPVP>().Count(x => x.gameObject.layer == LayerMask.NameToLayer("BulletHero"));
+        Func<BulletPVP[]> shots = () => Obj.FindObjectsOfType<BulletPVP>().Where(x => x.gameObject.layer == LayerMask.NameToLayer("BulletHero")).ToArray();
         Func<string> atBot = () =>
         {
             Vector3 p = Camera.main.WorldToScreenPoint(bot.transform.position + bot.GetComponent<Rigidbody>().velocity * (Vector3.Distance(bot.transform.position, me.transform.position) / 10));
@@ -192,7 +192,7 @@ public class PvpTests : IDisposable
         c.Run(atBot());
         c.Run(atBot());
         c.Frame();
-        Assert.Equal(1, shots());
+        Assert.Single(shots());
         for (int i = 0; i < 25 && bot.countHealth == 3; i++) { Play(0.55); c.Run(atBot()); }
         Wait(() => bot.countHealth < 3, "bot hit");
 
@@ -203,11 +203,11 @@ public class PvpTests : IDisposable
         c.Run("key Horizontal 0");
         Assert.True(me.transform.position.z > -11);
         float tower = me.tankTowerObject.transform.eulerAngles.y;
-        int before = shots();
+        BulletPVP[] before = shots();
         c.Run("mouse 640 700");
         c.Frame();
         Assert.NotEqual(tower, me.tankTowerObject.transform.eulerAngles.y);
-        Assert.Equal(before, shots());
+        Assert.Empty(shots().Except(before));
 
         for (int i = 0; i < 3; i++) { bot.ExplosionDamage(1); c.Frame(); }
         Wait(() => !Obj.FindObjectOfType<BaseEnemyTankPVP>() && Menu.winMenu.activeInHierarchy, "bot destroyed: win menu");
