@@ -13,7 +13,13 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) => listeners.Add(call);
 
-        public void Invoke() => listeners.ForEach(call => call());
+        public void Invoke()
+        {
+            foreach (UnityAction call in listeners.ToArray())
+            {
+                call();
+            }
+        }
     }
 
     public class UnityEvent<T0>
