@@ -227,8 +227,8 @@ public class BaseTank : MonoBehaviour, ExplosionListener
 
     public void TakeDamage(int damage, BaseBullet bullet)
     {
-        // Hits are ignored while noTakingDamage is set or once health is below zero.
-        if (countHealth < 0 || noTakingDamage)
+        // Hits are ignored while noTakingDamage is set or once health is at or below zero.
+        if (countHealth <= 0 || noTakingDamage)
         {
             return;
         }

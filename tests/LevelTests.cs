@@ -130,6 +130,17 @@ public class LevelTests : GameTest
     [Fact]
     public void Job12_HitsShrinkHealthBarAndHeroDeathStartsGameOverLater()
     {
+        // Two hits in one frame on the last enemy: one death, one win.
+        Level(1);
+        BaseTank last = All<EnemyTank1>().Single();
+        last.TakeDamage(1, null);
+        last.TakeDamage(1, null);
+        Run("wait 0.1");
+        Assert.Single(All<StickmanRagdoll>());
+        Assert.Contains("effect TankDestroy\n", Screen.Replace("\r", ""));
+        Run("wait 2");
+        Assert.Equal(1, Log.ToString().Split('\n').Count(l => l.Contains("event Win = ")));
+
         Level(1);
         Assert.True(Until(() => Hero.countHealth < 3, 15), "enemy hits the hero");
         Assert.Contains("HealthBar width 200", Screen);
