@@ -137,7 +137,7 @@ public class LevelTests : GameTest
         last.TakeDamage(1, null);
         Run("wait 0.1");
         Assert.Single(All<StickmanRagdoll>());
-        Assert.Contains("effect TankDestroy\n", Screen.Replace("\r", ""));
+        Assert.Contains("effect TankDestroy\n", Screen);
         Run("wait 2");
         Assert.Equal(1, Log.ToString().Split('\n').Count(l => l.Contains("event Win = ")));
 
