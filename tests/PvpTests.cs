@@ -182,7 +182,14 @@ public class PvpTests : IDisposable
         HeroTankPVP me = Tank(true);
         Assert.True(At(me, -12) && At(bot, 12), c.Show());
 
-        // A press on the fire button fires one shot toward the point, a second one while reloading none; hits hurt the bot.
+        // The bot held at its spawn point; keys drive toward it, bringing it on screen.
+        bot.moveForce = 0;
+        c.Run("key Horizontal 1");
+        Play(0.5);
+        c.Run("key Horizontal 0");
+        Assert.True(me.transform.position.z > -11);
+
+        // A press on the fire button fires one shot toward the point, a second one while reloading none; the shot hurts the bot.
         Func<BulletPVP[]> shots = () => Obj.FindObjectsOfType<BulletPVP>().Where(x => x.gameObject.layer == LayerMask.NameToLayer("BulletHero")).ToArray();
         Func<string> atBot = () =>
         {
@@ -193,15 +200,10 @@ public class PvpTests : IDisposable
         c.Run(atBot());
         c.Frame();
         Assert.Single(shots());
-        for (int i = 0; i < 25 && bot.countHealth == 3; i++) { Play(0.55); c.Run(atBot()); }
         Wait(() => bot.countHealth < 3, "bot hit");
 
-        // Keys drive; a mouse click turns the tower without a shot.
+        // A mouse click turns the tower without a shot.
         Play(0.6);
-        c.Run("key Horizontal 1");
-        Play(0.5);
-        c.Run("key Horizontal 0");
-        Assert.True(me.transform.position.z > -11);
         float tower = me.tankTowerObject.transform.eulerAngles.y;
         BulletPVP[] before = shots();
         c.Run("mouse 640 700");
