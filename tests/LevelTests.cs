@@ -157,7 +157,8 @@ public class LevelTests : GameTest
     {
         Level(2, "OSXPlayer");
         Run("key Vertical 1", "wait 2", "key Vertical 0");
-        Fire(-1.5f, 9);
+        // Fires again while an enemy that wandered into the line takes the shot.
+        for (int i = 0; i < 3 && All<Barrel>().Length == 2; i++) { Fire(-1.5f, 9); Until(() => All<Barrel>().Length < 2, 3); }
         Assert.True(Until(() => All<Barrel>().Length == 0, 3), "both barrels blew");
         Assert.True(All<Explosion>().Length >= 2);
 
