@@ -62,7 +62,7 @@ public class BaseEnemyTankPVP : BaseTankPVP
         if (moveForce <= 0) {
             return;
         }
-        if (rigBody.velocity.magnitude < moveForce || Vector3.Distance(startPosAfterChangeMove, transform.position) > distanceForChangeDirection) {
+        if (rigBody.velocity.magnitude < moveForce * 0.6 || Vector3.Distance(startPosAfterChangeMove, transform.position) > distanceForChangeDirection) {
             isSleepMove = true;
             Invoke("ChangeDirection", delayMoveDuration);
         }
@@ -79,6 +79,7 @@ public class BaseEnemyTankPVP : BaseTankPVP
             if (Physics.Raycast(transform.position + new Vector3(direction.x, 0, direction.y), new Vector3(direction.x, 0, direction.y), out hit1, 3f)) {
                 if (hit1.transform.tag == "Wall") {
                     direction = new Vector2(Random.Range(-1f, 1f), Random.Range(-1f, 1f));
+                    continue;
                 } else {
                     break;
                 }

@@ -145,7 +145,7 @@ public class BaseTankPVP : Photon.MonoBehaviour, ExplosionListener
     
     public void TakeDamage(int damage, BaseBulletPVP bullet)
     {
-        if (countHealth < 0) {
+        if (countHealth <= 0) {
             return;
         }
         if (photonView.isMine == false) {

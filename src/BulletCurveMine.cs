@@ -27,7 +27,7 @@ public class BulletCurveMine : BulletCurve
         mine.transform.position = new Vector3(transform.position.x, mine.transform.position.y, transform.position.z);
         Destroy(gameObject);
         Mine mineScript = mine.GetComponent<Mine>();
-        mineScript.gameObject.layer = gameObject.layer;
+        mine.layer = gameObject.layer;
         if (mineScript)
         {
             mineScript.StartTimerBoom(delayBoom);

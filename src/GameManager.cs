@@ -109,7 +109,7 @@ public class GameManager : MonoBehaviour
             hero.NoTakingDamage();
         }
 
-        CancelInvoke("StartShowWin");
+        CancelInvoke("EndShowWin");
 
         Invoke("EndShowGameOver", 1.5f);
     }

@@ -191,11 +191,18 @@ public class LevelProgressManager : MonoBehaviour
 		{
 			BinaryFormatter bf = new BinaryFormatter();
 			// The binder admits only the progress lists and records. Any other type named in the
-			// file makes Deserialize throw instead of creating an object.
+			// file makes Deserialize throw instead of creating an object; a file that can't be read
+			// leaves worlds as it was, so the default progress is built below.
 			bf.Binder = new SaveDataBinder();
 			FileStream file = File.Open(GetSavedFilename(), FileMode.Open);
 
-			worlds = (List<WorldInfo>) bf.Deserialize(file);
+			try
+			{
+				worlds = (List<WorldInfo>) bf.Deserialize(file);
+			}
+			catch(SerializationException)
+			{
+			}
 			file.Close();
 		}
 

@@ -39,8 +39,6 @@ public class PhotonNetworkManager : Photon.MonoBehaviour{
 
     private void Awake() {
 
-        instance = this;  
-
         if (instance != null && instance != this) {
 
             Destroy(gameObject);
@@ -102,11 +100,11 @@ public class PhotonNetworkManager : Photon.MonoBehaviour{
 
         inGameMenu = FindObjectOfType<InGameMenuPVP>();
 
-        // Removes the leaver's objects and shows the win menu, unless a result menu is already
-        // open, and then shuts the session down.
+        // Removes the leaver's objects and shows the win menu, unless the in-game menu is not
+        // loaded yet or a result menu is already open, and then shuts the session down.
         PhotonNetwork.DestroyPlayerObjects(otherPlayer.ID);
 
-        if (inGameMenu.winMenu.activeInHierarchy == false && inGameMenu.loseMenu.activeInHierarchy == false) {
+        if (inGameMenu && inGameMenu.winMenu.activeInHierarchy == false && inGameMenu.loseMenu.activeInHierarchy == false) {
             inGameMenu.winMenu.SetActive(true);
         }
 

@@ -13,8 +13,9 @@ public class SelectLevel : MonoBehaviour {
 
     public void OpenLevel(int number)
     {
-        if (LevelProgressManager.instance)
+        if (LevelProgressManager.instance && LevelProgressManager.instance.IsOpenLevel(LevelProgressManager.instance.GetWorldName(LevelProgressManager.instance.currentWorldIndex), LevelProgressManager.instance.GetLevelName(number-1)))
         {
+            LevelProgressManager.instance.currentLevelIndex = number-1;
             LevelProgressManager.instance.PlayCurrentlevel();
         }
     }

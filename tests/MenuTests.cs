@@ -121,6 +121,15 @@ public class MenuTests : GameTest
         Assert.Contains("LevelCell 3: locked, stars 0", s);
         Run("click SelectWorld.OpenLevel 3", "wait 0.5");
         Assert.Contains("scenes: SelectWorld", Screen);
+
+        // A save that can't be read gives the default progress, and the next win is saved over it.
+        System.IO.File.WriteAllText(Path.Combine(Data, "Levels.gd"), "not a save");
+        Level(1);
+        Win();
+        Start();
+        Run("click MainMenu.SelectWorld", "wait 0.5");
+        Assert.Contains("LevelCell 1: open, stars 3", Screen);
+        Assert.Contains("LevelCell 2: open, stars 0", Screen);
     }
 
     [Fact]
@@ -140,7 +149,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void Job07_SelectLevelReloadsMapAndOpensCurrentLevel()
+    public void Job07_SelectLevelReloadsMapAndOpensChosenOpenLevel()
     {
         Level(2);
         Run("click MenuInGame.ClickPause", "click MenuInGame.ClickMenu", "wait 0.5");
@@ -148,9 +157,11 @@ public class MenuTests : GameTest
         Run("click SelectLevel.ClickBack", "wait 0.5");
         Assert.Contains("scenes: SelectWorld", Screen);
         Assert.False(old);
-        Run("click SelectLevel.OpenLevel 2", "wait 0.5");
-        Assert.Contains("scenes: Desert2, MenuInGame", Screen);
-        Assert.Contains("NameLevel \"DESERT 2\"", Screen);
+        Run("click SelectLevel.OpenLevel 3", "wait 0.5");
+        Assert.Contains("scenes: SelectWorld", Screen);
+        Run("click SelectLevel.OpenLevel 1", "wait 0.5");
+        Assert.Contains("scenes: Desert1, MenuInGame", Screen);
+        Assert.Contains("NameLevel \"DESERT 1\"", Screen);
     }
 
     [Fact]

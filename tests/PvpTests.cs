@@ -182,6 +182,14 @@ public class PvpTests : IDisposable
         HeroTankPVP me = Tank(true);
         Assert.True(At(me, -12) && At(bot, 12), c.Show());
 
+        // The bot wanders: once a move starts, a direction shorter than unit length keeps it going.
+        Rigidbody botBody = bot.GetComponent<Rigidbody>();
+        Wait(() => botBody.velocity.magnitude >= 1.8f, "bot moves");
+        Vector3 v = botBody.velocity.normalized * 0.8f;
+        bot.MoveTo(new Vector2(v.z, -v.x));
+        Play(0.1);
+        Assert.True(botBody.velocity.magnitude > 2, "bot keeps moving\n" + c.Show());
+
         // The bot held at its spawn point; keys drive toward it, bringing it on screen.
         bot.moveForce = 0;
         c.Run("key Horizontal 1");
@@ -211,7 +219,11 @@ public class PvpTests : IDisposable
         Assert.NotEqual(tower, me.tankTowerObject.transform.eulerAngles.y);
         Assert.Empty(shots().Except(before));
 
-        for (int i = 0; i < 3; i++) { bot.ExplosionDamage(1); c.Frame(); }
+        // Two hits in one frame make one death: the second leaves no more ragdolls.
+        bot.ExplosionDamage(bot.countHealth);
+        int ragdolls = Obj.FindObjectsOfType<StickmanRagdoll>().Length;
+        bot.ExplosionDamage(1);
+        Assert.Equal(ragdolls, Obj.FindObjectsOfType<StickmanRagdoll>().Length);
         Wait(() => !Obj.FindObjectOfType<BaseEnemyTankPVP>() && Menu.winMenu.activeInHierarchy, "bot destroyed: win menu");
         c.Run("click InGameMenuPVP.Pause");
         Assert.True(Active("PauseMenu"));
