@@ -38,11 +38,11 @@ public class BaseBullet : MonoBehaviour
 
     public void RotateBullet ()
     {
-        var rigi = transform.position - prevPosition;
-        if (rigi != Vector3.zero)
+        var velocity = transform.position - prevPosition;
+        if (velocity != Vector3.zero)
         {
-            Quaternion rotateView = Quaternion.LookRotation(rigi);
-            transform.localRotation = rotateView;
+            Quaternion rotation = Quaternion.LookRotation(velocity);
+            transform.localRotation = rotation;
         }
         prevPosition = transform.position;
     }

@@ -86,11 +86,11 @@ public class BulletCurve : BaseBullet
     {
         if(explosionPrefab)
         {
-            GameObject Explosion = Instantiate(explosionPrefab);
-            Explosion.transform.parent = null;
-            Explosion.transform.rotation = Quaternion.identity;
-            Explosion.transform.position = new Vector3(transform.position.x, Explosion.transform.position.y, transform.position.z);
-            Explosion.layer = gameObject.layer;
+            GameObject explosion = Instantiate(explosionPrefab);
+            explosion.transform.parent = null;
+            explosion.transform.rotation = Quaternion.identity;
+            explosion.transform.position = new Vector3(transform.position.x, explosion.transform.position.y, transform.position.z);
+            explosion.layer = gameObject.layer;
         }
         Destroy(gameObject);
 
