@@ -257,7 +257,7 @@ public class BaseTank : MonoBehaviour, ExplosionListener
         if (isHero && GameManager.instance)
         {
             // Sends a percentage; for example, countHealth 2 of 3 gives 66.7.
-            GameManager.instance.RefreshHealthBar((float)countHealth / (float)maxCountHealth * 100);
+            GameManager.instance.RefreshHealthBar((float)countHealth / maxCountHealth * 100);
         }
 
         if (countHealth <= 0)

@@ -78,7 +78,7 @@ public class BaseTankPVP : Photon.MonoBehaviour, ExplosionListener
         }
         rigBody.velocity = moveVec * moveForce;
         if (moveVec != Vector3.zero) {
-            var angle = normalizeAngle(Mathf.Atan2(moveVec.x, moveVec.z) * 180f / Mathf.PI + 90);
+            var angle = normalizeAngle(Mathf.Atan2(moveVec.x, moveVec.z) * Mathf.Rad2Deg + 90);
             transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.Euler(0, angle, 0), 350f * Time.deltaTime);
         }
     }
@@ -95,9 +95,9 @@ public class BaseTankPVP : Photon.MonoBehaviour, ExplosionListener
         Vector2 screenPoint = Camera.main.WorldToScreenPoint(transform.position);
         var offset = touchPos - screenPoint;
         if (invertedControl == true) {
-            angleTower = -Mathf.Atan2(-offset.y, -offset.x) * 180 / Mathf.PI - 90;
+            angleTower = -Mathf.Atan2(-offset.y, -offset.x) * Mathf.Rad2Deg - 90;
         } else {
-            angleTower = -Mathf.Atan2(offset.y, offset.x) * 180 / Mathf.PI - 90;
+            angleTower = -Mathf.Atan2(offset.y, offset.x) * Mathf.Rad2Deg - 90;
         }
 
         UpdateTowerRotation();

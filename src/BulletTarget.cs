@@ -67,8 +67,7 @@ public class BulletTarget : BaseBullet
         while (t < 1)
         {
             t += Time.deltaTime / timeToMove;
-            Vector3 vv = Vector3.Lerp(currentPos, position, t);
-            transform.position = vv;
+            transform.position = Vector3.Lerp(currentPos, position, t);
             yield return null;
         }
         if(GameManager.hero)

@@ -139,6 +139,6 @@ public class GameManager : MonoBehaviour
     {
         pos.y += 1;
 
-        StickmanRagdoll prefab = (StickmanRagdoll)Instantiate(prefabStickmanRagdoll, pos, Quaternion.identity);
+        Instantiate(prefabStickmanRagdoll, pos, Quaternion.identity);
     }
 }

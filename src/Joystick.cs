@@ -68,7 +68,7 @@ public class Joystick : MonoBehaviour
 				heroTank.MoveTo(axisMove);
 			}
 
-            ((RectTransform)centerJoystick.rectTransform).localPosition = Vector2.zero;
+            centerJoystick.rectTransform.localPosition = Vector2.zero;
         }
 
 	}
@@ -104,9 +104,9 @@ public class Joystick : MonoBehaviour
 		// the right gives knob (100, 0) and axis (1, 0); a finger 50 units up gives axis (0, 0.5).
 		distance = Mathf.Min(distance, distanceMax);
 
-        ((RectTransform)centerJoystick.rectTransform).localPosition = new Vector3(Mathf.Cos(angle) * distance,
+        centerJoystick.rectTransform.localPosition = new Vector3(Mathf.Cos(angle) * distance,
             Mathf.Sin(angle) * distance, 0.0f);
 
-        axisMove = (Vector2)((RectTransform)centerJoystick.rectTransform).localPosition / distanceMax;
+        axisMove = (Vector2)centerJoystick.rectTransform.localPosition / distanceMax;
     }
 }

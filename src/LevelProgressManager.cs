@@ -214,7 +214,7 @@ public class LevelProgressManager : MonoBehaviour
 			{
 				for(int i = 0; i < 20; ++i)
 				{
-					LevelInfo levelInfo = GetLevelInfo(world, GetLevelName(i));
+					GetLevelInfo(world, GetLevelName(i));
 				}
 			}
 		}

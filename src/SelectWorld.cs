@@ -91,8 +91,7 @@ public class SelectWorld : MonoBehaviour
         while (t < 1f)
         {
             t += Time.deltaTime / timeToMove;
-            var vv = Vector3.Lerp(camera.transform.position, pos, t);
-            camera.transform.position = vv;
+            camera.transform.position = Vector3.Lerp(camera.transform.position, pos, t);
             yield return null;
         }
         ShowNeedPanelLevels();
