@@ -40,7 +40,8 @@ public class BaseJoystick : MonoBehaviour
     {
         var lookPos = data.position - startCenterPosition;
         var angle = Mathf.Atan2(lookPos.y, lookPos.x);
-        var distance = Mathf.Min(Vector2.Distance(startCenterPosition, data.position), maxRadius);        centerJoystick.rectTransform.position = new Vector2(Mathf.Cos(angle) * distance, Mathf.Sin(angle) * distance) + startCenterPosition;
+        var distance = Mathf.Min(Vector2.Distance(startCenterPosition, data.position), maxRadius);
+        centerJoystick.rectTransform.position = new Vector2(Mathf.Cos(angle) * distance, Mathf.Sin(angle) * distance) + startCenterPosition;
         Vector2 axis = new Vector2(centerJoystick.rectTransform.position.x - startCenterPosition.x, centerJoystick.rectTransform.position.y - startCenterPosition.y) / maxRadius;
         lastCenterPosition = centerJoystick.rectTransform.localPosition;
         TouchMoved(data, axis);
