@@ -68,17 +68,17 @@ public class BulletCurve : BaseBullet
         while (t < 1.5)
         {
             t += Time.deltaTime / timeToMove;
-            Vector3 vv;
+            Vector3 nextPos;
             if (t < 1f)
             {
-                vv = Vector3.Lerp(currentPos, position, t);
+                nextPos = Vector3.Lerp(currentPos, position, t);
             }
             else
             {
-                vv = Vector3.Lerp(position, position - currentPos + position, t - 1);
+                nextPos = Vector3.Lerp(position, position - currentPos + position, t - 1);
             }
-            vv.y = vv.y + (Mathf.Sin(t * Mathf.PI) * maxHeight);
-            transform.position = vv;
+            nextPos.y = nextPos.y + (Mathf.Sin(t * Mathf.PI) * maxHeight);
+            transform.position = nextPos;
             yield return null;
         }
     }

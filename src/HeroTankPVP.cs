@@ -28,9 +28,9 @@ public class HeroTankPVP : BaseTankPVP {
         public void Change() {
             // Renderer.materials hands back a copy of the array, so the changed array has to be
             // assigned back or the swap has no effect.
-            Material[] varMaterials = renderer.materials;
-            varMaterials[materialIndex] = newMaterial;
-            renderer.materials = varMaterials;
+            Material[] materials = renderer.materials;
+            materials[materialIndex] = newMaterial;
+            renderer.materials = materials;
         }
     }
 
@@ -219,11 +219,11 @@ public class HeroTankPVP : BaseTankPVP {
 
         // Puts every other HeroTankPVP in the scene on the named layer and leaves this one
         // unchanged.
-        var hereos = FindObjectsOfType<HeroTankPVP>();
-        for (int i = 0; i < hereos.Length; i++) {
+        var heroes = FindObjectsOfType<HeroTankPVP>();
+        for (int i = 0; i < heroes.Length; i++) {
 
-            if (hereos[i] != this) {
-                hereos[i].gameObject.layer = LayerMask.NameToLayer(layer);
+            if (heroes[i] != this) {
+                heroes[i].gameObject.layer = LayerMask.NameToLayer(layer);
             }
         }
     }
@@ -286,17 +286,17 @@ public class HeroTankPVP : BaseTankPVP {
 
             //эффект смерти
             GameObject effect = GameManagerPVP.instance.prefabEffectDead;
-            GameObject varDeath = Instantiate(effect, transform.position, effect.transform.rotation);
+            GameObject deathEffect = Instantiate(effect, transform.position, effect.transform.rotation);
             
             // Keeps the effect prefab's own height and places it at the tank's x and z.
-            varDeath.transform.position = new Vector3(varDeath.transform.position.x, effect.transform.position.y, varDeath.transform.position.z);
+            deathEffect.transform.position = new Vector3(deathEffect.transform.position.x, effect.transform.position.y, deathEffect.transform.position.z);
 
             if (SoundManager.instance)
             {
                 SoundManager.instance.PlaySound(explosionSound, 1f);
             }
 
-            Destroy(varDeath, 2); //удаляем через 2 секунд
+            Destroy(deathEffect, 2); //удаляем через 2 секунд
         }
 
         // Destroys the parent, because the spawned root object holds this tank as a child.
